@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.ELVITRO.Engine.Views.Controls
+{
+    class ListboxControl
+    {
+        public ListboxControl()
+        {
+        }
+    }
+}

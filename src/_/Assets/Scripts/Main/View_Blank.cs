@@ -1,0 +1,12 @@
+using Parts;
+using UnityEngine;
+using Parts.Message;
+using Parts.Types;
+
+namespace QualeVel
+{
+	internal class ViewBlank : View
+	{
+
+	}
+}
