@@ -5,11 +5,6 @@ namespace QualeVel.Parts
  	using System.Collections.Generic; 
 	using UnityEngine;
     using Wintellect.PowerCollections;
-	using XRL;
-	using XRL.Core;
-	using XRL.Rules;
-	using XRL.World;
-	using XRL.World.Parts;
 	
 	public class ArmormodVitality : IPart
 	{

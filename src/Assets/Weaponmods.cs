@@ -4,11 +4,6 @@ namespace QualeVel.Parts
 	using System; 
  	using System.Collections.Generic; 
 	using UnityEngine;
-	using XRL;
-	using XRL.Core;
-	using XRL.Rules;
-	using XRL.World;
-	using XRL.World.Parts;
 	
 	public class WeaponmodBitingFrost : IPart
 	{

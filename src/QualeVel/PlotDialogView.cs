@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using UnityEngine;
 
-using QualeVel.Actions;
 
 namespace QualeVel
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using System.IO;
 using System.Xml;
 using QualeVel;
-using QualeVel.ActorFactory;
 using QualeVel.Parts;
 
 public static class BuildingManager

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using System.Xml;
 using QualeVel;
-using QualeVel.ActorFactory;
 
 public class ClassInfo
 {

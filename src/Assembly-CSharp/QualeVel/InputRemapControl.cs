@@ -2,7 +2,6 @@ namespace QualeVel
 {
     using System;
     using UnityEngine;
-    using Wintellect.PowerCollections;
 
     internal class InputRemapControl : ViewControl
     {

@@ -3,8 +3,6 @@ namespace QualeVel
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using Wintellect.PowerCollections;
-    using QualeVel.Effects;
     using QualeVel.Particles;
     using QualeVel.Parts;
     

@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using exCSS;
-using exUI;
-using exSprites;
-using exTween;
 using eDialogMode = QualeVel.DialogView.eDialogMode;
 
 namespace QualeVel

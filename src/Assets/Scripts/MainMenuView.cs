@@ -1,9 +1,5 @@
 using System;
 using UnityEngine;
-using exCSS;
-using exUI;
-using exSprites;
-using exTween;
 using eDialogMode = QualeVel.DialogView.eDialogMode;
 
 namespace QualeVel

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using QualeVel.Actions;
 using Object = UnityEngine.Object;
 
 namespace QualeVel.Parts {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using QualeVel.Particles;
-using QualeVel.Items;
 
 namespace QualeVel.Parts
 {

@@ -1,4 +1,3 @@
-using QualeVel.Managers;
 using UnityEngine;
 
 namespace QualeVel

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Prime;
-using Prime.Manager;
 using QualeVel.Parts;
 using System.Linq;
 

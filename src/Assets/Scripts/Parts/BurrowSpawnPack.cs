@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Prime;
-using Prime.Manager;
 using QualeVel.Parts;
 
 namespace QualeVel.Parts {

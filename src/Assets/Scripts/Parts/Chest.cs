@@ -1,8 +1,5 @@
 using System;
-using Prime;
-using Prime.Manager;
 using UnityEngine;
-using Wintellect.PowerCollections;
 
 
 namespace QualeVel.Parts

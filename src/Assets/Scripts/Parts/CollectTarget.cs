@@ -1,11 +1,7 @@
 using System;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Prime;
-using Prime.Manager;
-using exSpriteManager_wz;
 using QualeVel.Parts;
-using exSpriteUI;
 
 namespace QualeVel.Parts {
     public class CollectTarget : IPart

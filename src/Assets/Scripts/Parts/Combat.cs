@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Prime;
-using Prime.Manager;
-using exSpriteManager_wz;
 using QualeVel.Parts;
 using System.Linq;
-using exSpriteUI;
 using QualeVel.Particles;
 
 namespace QualeVel.Parts {

@@ -1,4 +1,3 @@
-using QualeVel.Managers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

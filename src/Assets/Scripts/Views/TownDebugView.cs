@@ -1,4 +1,3 @@
-using QualeVel.Managers;
 using QualeVel.Parts;
 using System;
 using System.Collections.Generic;

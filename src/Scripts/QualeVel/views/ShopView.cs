@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Frontiers.World;
 using UnityEngine;
 using QualeVel.Parts;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using exUI;
-using exTween;
 
 namespace QualeVel
 {

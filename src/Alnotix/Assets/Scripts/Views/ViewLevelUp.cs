@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using exUI;
-using exTween;
 
 namespace QualeVel
 {

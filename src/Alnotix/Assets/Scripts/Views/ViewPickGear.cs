@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using exUI;
-using exTween;
 
 namespace QualeVel
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using exIsleUITouch;
-using UnityEngine.SocialPlatforms;
 using QualeVel;
 using QualeVel.Parts;
 

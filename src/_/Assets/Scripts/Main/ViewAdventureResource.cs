@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Parts;
-using Parts.Types;
 
 namespace QualeVel
 {

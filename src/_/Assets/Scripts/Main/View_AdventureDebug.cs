@@ -1,9 +1,5 @@
 using System;
-using Parts;
 using UnityEngine;
-using Parts.Message;
-using Parts.Types;
-using HedgehogTeam.EasyTouch;
 
 namespace QualeVel
 {

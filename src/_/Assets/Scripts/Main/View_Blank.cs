@@ -1,7 +1,4 @@
-using Parts;
 using UnityEngine;
-using Parts.Message;
-using Parts.Types;
 
 namespace QualeVel
 {

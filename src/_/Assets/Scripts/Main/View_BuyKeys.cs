@@ -1,8 +1,5 @@
 using System;
-using Parts;
 using UnityEngine;
-using Parts.Message;
-using Parts.Types;
 
 namespace QualeVel
 {

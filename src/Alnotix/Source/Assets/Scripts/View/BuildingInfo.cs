@@ -2,9 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using QualeVel.Parts;
-using com.ootii.Geometry;
-using com.ootii.Messages;
-using com.ootii.Input;
 
 namespace QualeVel
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using QualeVel.Parts;
-using com.ootii.Geometry;
-using com.ootii.Input;
 
 namespace QualeVel
 {

@@ -1,0 +1,44 @@
+// The host's part (stubs/Player): the table of what each engine scene holds, in place of Unity's scene files: its cameras and the scene's controller with the inspector fields its code reads.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Player
+{
+	public static class Scenes
+	{
+		public static readonly string[] Order = { "MainMenu", "Town", "Adventure" };
+
+		static readonly Dictionary<string, string> Controllers = new Dictionary<string, string>
+		{
+			{ "MainMenu", "MainMenuController" },
+			{ "Town", "TownController" },
+			{ "Adventure", "AdventureController" },
+		};
+
+		public static void Build(string _Scene)
+		{
+			AddCamera("_UICamera", "Untagged", new Vector3(0, 0, -100));
+			AddCamera("Main Camera", "MainCamera", new Vector3(0, 0, -100));
+			string ControllerName;
+			if (!Controllers.TryGetValue(_Scene, out ControllerName))
+			{
+				return;
+			}
+			Type Controller = Type.GetType(ControllerName + ", Assembly-CSharp");
+			if (Controller == null)
+			{
+				return;
+			}
+			new GameObject(ControllerName).AddComponent(Controller);
+		}
+
+		static void AddCamera(string _Name, string _Tag, Vector3 _Position)
+		{
+			GameObject Go = new GameObject(_Name);
+			Go.tag = _Tag;
+			Go.transform.position = _Position;
+			Go.AddComponent<Camera>().orthographicSize = Screen.height / 2f;
+		}
+	}
+}

@@ -1,0 +1,36 @@
+// Stand-in for the Unity engine's small enums (stubs/UnityEngine): only the values the game uses.
+namespace UnityEngine
+{
+	public enum AudioRolloffMode
+	{
+		Linear
+	}
+
+	public enum FilterMode
+	{
+		Point,
+		Trilinear
+	}
+
+	public enum FontStyle
+	{
+		Bold
+	}
+
+	public enum TextAnchor
+	{
+		LowerLeft
+	}
+
+	public enum TextureWrapMode
+	{
+		Clamp
+	}
+
+	// World is not used by the game; it is the other choice a Transform.Rotate call can be given.
+	public enum Space
+	{
+		World,
+		Self
+	}
+}
