@@ -46,7 +46,7 @@ public static class BuildingManager
 			Debug.LogError("Couldn't find "+Building);
 			return;
 		}
-		Parts.Building b = building.GetPart<Parts.Building>();
+		QualeVel.Parts.Building b = building.GetPart<QualeVel.Parts.Building>();
 		if (b != null)
 			b.UpdateOverlays(true);
 	}

@@ -71,7 +71,7 @@ namespace QualeVel
 
             set
             {
-                this.Text = QualeVel.Rules.GetItemDescription(value);
+                this.Text = Rules.GetItemDescription(value);
                 (this["Dialog"]["Title"] as ViewLabel).Text = QualeVel.ActorFactory.Factory.Blueprints[value].GetTag("DisplayName", string.Empty);
                 (this["Dialog"]["Image"] as ViewImage).Image = QualeVel.ActorFactory.Factory.Blueprints[value].GetTag("Image", string.Empty);
                 this._Item = value;
@@ -138,7 +138,7 @@ namespace QualeVel
 
         public override void Update()
         {
-            if (QualeVel.InputManager.GetInputDown("Accept") || QualeVel.InputManager.GetInputDown("Wait"))
+            if (InputManager.GetInputDown("Accept") || InputManager.GetInputDown("Wait"))
             {
                 if (this.CurrentlySelected == null || this.CurrentlySelected.SelectedCommand == null)
                 {

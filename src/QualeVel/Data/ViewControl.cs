@@ -488,7 +488,7 @@ namespace QualeVel
 			}
 		}
 
-		public GameObject AddElement(string ID, GameObject Element, bool bEnabled)
+		public GameObject AddElement(string ID, GameObject Element, bool bEnabled = false)
 		{
 			this.Elements.Add(ID, Element);
 

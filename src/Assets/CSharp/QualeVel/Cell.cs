@@ -382,7 +382,7 @@
                 }
             }
 
-            public void PlayOneoffAnimation(string Animation, float Delay, Vector3 Offset, Action AfterAnimation, bool bFlip = false)
+            public void PlayOneoffAnimation(string Animation, float Delay, Vector3 Offset, Action AfterAnimation = null, bool bFlip = false)
             {
                 Actor ac = ActorFactory.Factory.CreateObject("Object");
                 ac.WorldPosition = this.Center + Offset;

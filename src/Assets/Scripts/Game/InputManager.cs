@@ -552,6 +552,7 @@ public static class InputManager
 	}
 
 	public static bool bInitialized;
+	public static bool bHotkeys = true;
 	public static void Init()
 	{
 		if (bInitialized)

@@ -277,7 +277,7 @@ namespace QualeVel.Parts {
                         AdventureController.Controller.Closing = true;//Stop user input during closing
                         AdventureController.Controller.CloseCountdown = 3f;
                     }
-                    Prime.ViewEffects.Murder(ParentObject, false);
+                    ViewEffects.Murder(ParentObject, false);
                     ParentObject.Destroy();
                     ParentObject.Dead = true;
                 }
@@ -288,7 +288,7 @@ namespace QualeVel.Parts {
                     {
                         if (ParentObject.IsPlayer())
                         {
-                            Prime.ViewEffects.ShakeView();
+                            ViewEffects.ShakeView();
                         }
                         int Points = OldValue - _Health;
                         int OriginalPoints = Points;

@@ -193,7 +193,7 @@ namespace QualeVel.Parts
             }
         }
 
-        public void AttackActor(BaseAdventuringAbility Ability, Actor CombatObject, int DamageMod, string Animation, string DamageType, int BonusDamage = 0)
+        public void AttackActor(BaseAdventuringAbility Ability, Actor CombatObject, int DamageMod, string Animation = "*Animation_Melee", string DamageType = "", int BonusDamage = 0)
         {
             if (CombatObject == null || CombatObject.Dead || CombatObject.bDestroyed)
             {

@@ -143,7 +143,7 @@ namespace QualeVel
 
 		}
 
-		public void PlayOneoffOverlayAnimation(string Animation, float Delay, Vector3 Offset, Action AfterAnimation, bool bFlip = false, bool bHold = false)
+		public void PlayOneoffOverlayAnimation(string Animation, float Delay, Vector3 Offset, Action AfterAnimation = null, bool bFlip = false, bool bHold = false)
 		{
 			Actor Object = ActorFactory.Factory.CreateObject("Object");
 			Object.Visible = true;

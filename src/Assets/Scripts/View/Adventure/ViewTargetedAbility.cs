@@ -226,7 +226,7 @@ namespace QualeVel
 		public void ClearHighlights ()
 		{
 			foreach (GameObject go in Highlights) {
-				Destroy (go);
+				GameObject.Destroy (go);
 			}
 			Highlights = new List<GameObject> ();
 		}

@@ -2,8 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using CommonTypes;
-using Common;
 
 namespace QualeVel
 {
@@ -413,7 +411,7 @@ namespace QualeVel
 				Elements ["ItemText"].transform.parent = this ["CardBack"].Elements ["Image"].transform;
 				Elements ["ItemText"].transform.localPosition = new Vector3 (0, 0, -1f);
 				Elements ["ItemText"].transform.localRotation = Quaternion.Euler (0, 0.5f, 0);
-				Elements ["ItemText"].GetComponent<exSpriteFont>().text = ViewChat.ClipText (CommonUtils.GetItemDescription (ItemID), Elements ["ItemText"].GetComponent<exSpriteFont>(), 171, true);
+				Elements ["ItemText"].GetComponent<exSpriteFont>().text = ViewChat.ClipText (Rules.GetItemDescription (ItemID), Elements ["ItemText"].GetComponent<exSpriteFont>(), 171, true);
 				Elements ["ItemText"].name = "TapCommand{nopunch}-FlipCard" + ItemID;
 
 				if (ItemType == "Armor")

@@ -7,7 +7,7 @@ namespace QualeVel.Parts
 	{
 		public float DamageReturn;
 		public int Hits=1;
-		public TemporaryShielded(int _Duration, int _Hits, float _DamageReturn)
+		public TemporaryShielded(int _Duration, int _Hits, float _DamageReturn = 0)
 		{
 			Hits=_Hits;
 			DamageReturn = _DamageReturn;
