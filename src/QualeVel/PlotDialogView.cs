@@ -85,8 +85,8 @@ namespace QualeVel
 		
 		public override void ViewLayout(bool bResized)
 		{
-			((Controls["DialogBackground"] as ImagePanelControl).Plate.GetComponent<exSpriteBorder>().width = Panel.Width * ScreenPercentage);
-			((Controls["DialogBackground"] as ImagePanelControl).Plate.GetComponent<exSpriteBorder>().height = Panel.Height * ScreenPercentage);
+			(Controls["DialogBackground"] as ImagePanelControl).Plate.GetComponent<exSpriteBorder>().width = Panel.Width * ScreenPercentage;
+			(Controls["DialogBackground"] as ImagePanelControl).Plate.GetComponent<exSpriteBorder>().height = Panel.Height * ScreenPercentage;
 
 			(Controls["DialogBackground"] as ImagePanelControl).Width = (Controls["DialogBackground"] as ImagePanelControl).Plate.GetComponent<exSpriteBorder>().width;
 			(Controls["DialogBackground"] as ImagePanelControl).Height = (Controls["DialogBackground"] as ImagePanelControl).Plate.GetComponent<exSpriteBorder>().height;

@@ -229,7 +229,7 @@ namespace QualeVel
                         lblHeight = (int)(100 * Scale);
                         lblOffset = -100 * Scale;
                     }
-                    AddChild("BuyButton", new ViewGenericButton(Label, "townbrown", lblWidth, lblHeight, ViewControlAnchor.BotCenter, new UnityEngine.Vector3(0, lblOffset, -100), BuyCommand, Hotkey, true));
+                    AddChild("BuyButton", new ViewGenericButton(Label, AssetManager.BrownButtonPrefab, lblWidth, lblHeight, ViewControlAnchor.BotCenter, new UnityEngine.Vector3(0, lblOffset, -100), BuyCommand, Hotkey, true));
                     this["BuyButton"].SelectedCommand = SelectedCommand;
 
                     (this["BuyButton"] as ViewGenericButton).Elements["Text"].tag = "nouitweenserious";

@@ -7,30 +7,29 @@ namespace Player
 {
 	public static class Scenes
 	{
-		public static readonly string[] Order = { "MainMenu", "Town", "Adventure" };
+		public static readonly string[] Order = { "MainMenu", "Adventure", "Town" };
 
-		static readonly Dictionary<string, string> Controllers = new Dictionary<string, string>
+		static readonly Dictionary<string, string[]> Controllers = new Dictionary<string, string[]>
 		{
-			{ "MainMenu", "MainMenuController" },
-			{ "Town", "TownController" },
-			{ "Adventure", "AdventureController" },
+			{ "MainMenu", new[] { "MainMenuController" } },
+			{ "Town", new[] { "GameController", "TownController" } },
+			{ "Adventure", new[] { "QualeVel.AdventureController" } },
 		};
 
 		public static void Build(string _Scene)
 		{
 			AddCamera("_UICamera", "Untagged", new Vector3(0, 0, -100));
 			AddCamera("Main Camera", "MainCamera", new Vector3(0, 0, -100));
-			string ControllerName;
-			if (!Controllers.TryGetValue(_Scene, out ControllerName))
+			string[] Components;
+			if (!Controllers.TryGetValue(_Scene, out Components))
 			{
 				return;
 			}
-			Type Controller = Type.GetType(ControllerName + ", Assembly-CSharp");
-			if (Controller == null)
+			GameObject Go = new GameObject(_Scene + "Controller");
+			foreach (string Name in Components)
 			{
-				return;
+				Go.AddComponent(Type.GetType(Name + ", Assembly-CSharp", true));
 			}
-			new GameObject(ControllerName).AddComponent(Controller);
 		}
 
 		static void AddCamera(string _Name, string _Tag, Vector3 _Position)

@@ -26,7 +26,7 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float deltaTime { get; internal set; }
+		public static float deltaTime { get; internal set; } = 1f / 60f;
 		public static float time { get; internal set; }
 		public static int frameCount { get; internal set; }
 		public static float timeSinceLevelLoad { get; internal set; }
@@ -77,7 +77,36 @@ namespace UnityEngine
 					return Asset;
 				}
 			}
+			string Prefab = Path.Combine(EngineHost.ResourcesPath, _Path + ".prefab");
+			if (System.IO.File.Exists(Prefab))
+			{
+				return LoadPrefab(Path.GetFileName(_Path), System.IO.File.ReadAllLines(Prefab));
+			}
 			return Placeholder(_Path);
+		}
+
+		// A prefab file lists the full type names of its components, one a line.
+		static GameObject LoadPrefab(string _Name, string[] _Components)
+		{
+			GameObject Asset = new GameObject(_Name, true);
+			foreach (string Line in _Components)
+			{
+				string TypeName = Line.Trim();
+				if (TypeName.Length == 0)
+				{
+					continue;
+				}
+				foreach (System.Reflection.Assembly Assembly in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					Type ComponentType = Assembly.GetType(TypeName);
+					if (ComponentType != null)
+					{
+						Asset.AddComponent(ComponentType);
+						break;
+					}
+				}
+			}
+			return Asset;
 		}
 
 		static Object Placeholder(string _Path)

@@ -91,7 +91,16 @@ namespace UnityEngine
 			{
 				return;
 			}
-			if (Owner == null || !Routine.MoveNext())
+			bool bMore = false;
+			try
+			{
+				bMore = Owner != null && Routine.MoveNext();
+			}
+			catch (Exception e)
+			{
+				EngineHost.ReportException(e);
+			}
+			if (!bMore)
 			{
 				bDone = true;
 				EngineHost.Coroutines.Remove(this);

@@ -12,10 +12,18 @@ namespace UnityEngine
 		public static List<Coroutine> Coroutines = new List<Coroutine>();
 		public static Action<Component> ComponentAdded;
 		public static Action<Component> ComponentDestroyed;
+		public static List<Exception> Exceptions = new List<Exception>();
 		public static string PendingLevel;
 		public static bool bQuitRequested;
 		public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "QualeVel");
 		public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+		// As in Unity, an exception in a message or coroutine is logged and the game goes on.
+		public static void ReportException(Exception _Exception)
+		{
+			Exceptions.Add(_Exception);
+			Debug.LogError(_Exception.ToString());
+		}
 
 		public static void BeginFrame(float _DeltaTime)
 		{
@@ -137,6 +145,7 @@ namespace UnityEngine
 			Objects.Clear();
 			PendingDestroys.Clear();
 			Coroutines.Clear();
+			Exceptions.Clear();
 			PendingLevel = null;
 			bQuitRequested = false;
 			Time.frameCount = 0;

@@ -32,6 +32,43 @@ namespace UnityEngine
 			return new Vector2(a.x + b.x, a.y + b.y);
 		}
 
+		public static Vector2 operator -(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.x - b.x, a.y - b.y);
+		}
+
+		public static Vector2 operator *(Vector2 a, float d)
+		{
+			return new Vector2(a.x * d, a.y * d);
+		}
+
+		public static Vector2 operator *(float d, Vector2 a)
+		{
+			return new Vector2(a.x * d, a.y * d);
+		}
+
+		public static bool operator ==(Vector2 a, Vector2 b)
+		{
+			float dx = a.x - b.x;
+			float dy = a.y - b.y;
+			return dx * dx + dy * dy < 1e-10f;
+		}
+
+		public static bool operator !=(Vector2 a, Vector2 b)
+		{
+			return !(a == b);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Vector2 && x.Equals(((Vector2)other).x) && y.Equals(((Vector2)other).y);
+		}
+
+		public override int GetHashCode()
+		{
+			return System.HashCode.Combine(x, y);
+		}
+
 		public static implicit operator Vector2(Vector3 v)
 		{
 			return new Vector2(v.x, v.y);

@@ -7,6 +7,7 @@
     {
         public class Cell
         {
+            public static class WallType { public const int None = 0; public const int Mirror = 5; }
             #region Variables
 
             public int Floor;

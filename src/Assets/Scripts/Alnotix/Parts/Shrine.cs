@@ -225,7 +225,7 @@ namespace QualeVel.Parts
 						// 7. Temporal Displeasure
 						if (Gift == 7) {
 							ViewEffects.FloatingBannerText("Your prayers are rebuffed. Be gone from this place!", Color.white, new Color(220, 255, 255));
-							ArmormodBlinking.BlinkObject(Player, 32);
+							ArmormodMongoose.BlinkObject(Player, 32);
 						}
 
 						// 8. Wisdom of Ages

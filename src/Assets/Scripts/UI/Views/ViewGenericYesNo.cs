@@ -109,7 +109,7 @@ namespace QualeVel
             SelectDefault("Dialog,Yes");
         }
 
-        public static void Show(string Title, string Text, System.Action OnYes, System.Action OnNo)
+        public static void Show(string Title, string Text, System.Action OnYes, System.Action OnNo = null)
         {
             ViewManager.Manager.GetView<ViewGenericYesNo>().OldView = ViewManager.Manager.CurrentView.ViewID;
             ViewManager.Manager.GetView<ViewGenericYesNo>().Title = Title;

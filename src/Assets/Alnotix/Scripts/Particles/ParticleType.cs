@@ -1,0 +1,12 @@
+namespace QualeVel.Particles
+{
+	public enum ParticleType
+	{
+		Projectile,
+		FreeSpliner,
+		Spliner,
+		SplinerUnhinged,
+		Graviton,
+		Gore
+	}
+}

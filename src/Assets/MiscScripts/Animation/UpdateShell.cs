@@ -1,0 +1,15 @@
+using System;
+using UnityEngine;
+
+public class UpdateShell : MonoBehaviour
+{
+	public SpriterAnimationBone Bone;
+
+	void Update()
+	{
+		if (Bone != null)
+		{
+			Bone.Update();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace QualeVel.Parts
+{
+	public enum BurrowSpawnPackState
+	{
+		Normal,
+		Triggered,
+		Burrowed
+	}
+}

@@ -1,0 +1,8 @@
+namespace QualeVel
+{
+	public enum SkeletonAnimationFlipSetting
+	{
+		Unflipped,
+		Flipped
+	}
+}

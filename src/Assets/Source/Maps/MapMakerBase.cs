@@ -1,0 +1,9 @@
+namespace QualeVel.MapMaker
+{
+	public abstract class MapMakerBase
+	{
+		public MapMakerBase()
+		{
+		}
+	}
+}

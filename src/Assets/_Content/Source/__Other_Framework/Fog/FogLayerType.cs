@@ -1,0 +1,9 @@
+namespace QualeVel.Parts
+{
+	public enum FogLayerType
+	{
+		FogOfWar,
+		Darkness,
+		Clouds
+	}
+}

@@ -1,0 +1,8 @@
+namespace QualeVel.Parts
+{
+	public enum SurmaSequenceStage
+	{
+		Uninitililzed,
+		Stage1
+	}
+}

@@ -1,0 +1,15 @@
+namespace QualeVel
+{
+	public enum ViewControlAnchor
+	{
+		TopLeft,
+		TopCenter,
+		TopRight,
+		MidLeft,
+		MidCenter,
+		MidRight,
+		BotLeft,
+		BotCenter,
+		BotRight
+	}
+}

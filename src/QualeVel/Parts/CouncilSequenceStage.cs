@@ -1,0 +1,8 @@
+namespace QualeVel.Parts
+{
+	public enum CouncilSequenceStage
+	{
+		Stage1,
+		Stage2
+	}
+}

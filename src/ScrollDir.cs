@@ -1,0 +1,7 @@
+namespace QualeVel
+{
+	public static class ScrollDir
+	{
+		public const ViewPanelScrolling None = ViewPanelScrolling.Neither;
+	}
+}

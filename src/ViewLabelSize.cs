@@ -1,0 +1,13 @@
+namespace QualeVel
+{
+	public enum ViewLabelSize
+	{
+		Tiny,
+		Smaller,
+		Small,
+		Medium,
+		Menu,
+		FormLabelLarge = Medium,
+		FormLabelMedium = Small
+	}
+}

@@ -1,0 +1,10 @@
+namespace QualeVel
+{
+	public enum ViewPanelScrolling
+	{
+		Neither,
+		Horizontal,
+		Vertical,
+		Both
+	}
+}

@@ -1,0 +1,9 @@
+namespace QualeVel
+{
+	public enum DungeonFinishState
+	{
+		Won,
+		Lost,
+		Fled
+	}
+}
