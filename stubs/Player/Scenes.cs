@@ -16,9 +16,17 @@ namespace Player
 			{ "Adventure", new[] { "QualeVel.AdventureController" } },
 		};
 
+		// The dungeon map is drawn around the world origin and both cameras' points are raycast in one physics world, so the
+		// adventure's interface sits away from it.
+		static readonly Dictionary<string, Vector3> UICameraPositions = new Dictionary<string, Vector3>
+		{
+			{ "Adventure", new Vector3(10000, 0, -100) },
+		};
+
 		public static void Build(string _Scene)
 		{
-			AddCamera("_UICamera", "Untagged", new Vector3(0, 0, -100));
+			Vector3 UIPosition;
+			AddCamera("_UICamera", "Untagged", UICameraPositions.TryGetValue(_Scene, out UIPosition) ? UIPosition : new Vector3(0, 0, -100));
 			AddCamera("Main Camera", "MainCamera", new Vector3(0, 0, -100));
 			string[] Components;
 			if (!Controllers.TryGetValue(_Scene, out Components))

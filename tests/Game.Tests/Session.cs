@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Player;
+using QualeVel;
+using Path = System.IO.Path;
 using UnityEngine;
 
 namespace Game.Tests
@@ -14,14 +18,52 @@ namespace Game.Tests
 		public Session(string _Scene = "MainMenu", Action _BeforeStart = null)
 		{
 			Game = new GamePlayer(SaveFolder);
-			// Static game state outlives a scene, as in Unity; a new process starts with the default view mode.
+			// Static game state outlives a scene, as in Unity; a new process starts with the default view mode
+			// and with the game state's caches and the quest lists not yet read.
 			QualeVel.ViewSystem.Mode = "MainMenu";
+			ResetStatics(typeof(Rules), "ResourceNodes", "_BuildingStartTimes", "_Handedness", "_UnlockedVillagers", "_UnlockedItems", "_ConsumableInventory");
+			typeof(Rules).GetField("ResourceCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, int>());
+			ResetStatics(typeof(QuestManager), "CompletedQuests", "ActiveQuests", "TutorialText");
+			QuestManager.NewQuests.Clear();
+			QuestManager.CompletedQuestsMessages.Clear();
+			QuestManager.QuestStages.Clear();
 			if (_BeforeStart != null)
 			{
 				_BeforeStart();
 			}
 			Game.LoadScene(_Scene);
 			Game.RunFrames(2);
+		}
+
+		// A new game's state (Rules.ResetGame) in slot 1, adjusted by _Setup, continued from the main menu into the
+		// Town; runs frames until TownController.Setup has finished. A new game opens with the first tutorial chat.
+		public static Session Town(Action _Setup = null)
+		{
+			Session s = new Session("MainMenu", () =>
+			{
+				Rules.currentGameSlot = 0;
+				Rules.ResetGame();
+				if (_Setup != null)
+				{
+					_Setup();
+				}
+				Rules.FlushPrefs();
+			});
+			s.Run("tapat 500 500", "tap b1", "tap b1");
+			for (int i = 0; i < 600 && !(s.Game.Scene == "Town" && TownController.Instance.bStarted); i++)
+			{
+				s.Game.RunFrames(1);
+			}
+			s.Game.RunFrames(2);
+			return s;
+		}
+
+		static void ResetStatics(Type _Type, params string[] _Fields)
+		{
+			foreach (string Name in _Fields)
+			{
+				_Type.GetField(Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, null);
+			}
 		}
 
 		public string Run(params string[] _Commands)

@@ -25,6 +25,8 @@ namespace QualeVel
 		public int Width = 32;
 		public int Height = 32;
 		public string Builders = string.Empty;
+		public string Monsters = string.Empty;
+		public string Features = string.Empty;
 	}
 
 	public class DungeonBlueprint
@@ -50,7 +52,7 @@ namespace QualeVel
 
 		public Dictionary<string, DungeonBlueprint> Dungeons = new Dictionary<string, DungeonBlueprint>();
 
-		// <dungeons><dungeon Name="Woods1_Easy" Title="" WinJewel="dice"><level Width="" Height="" Builders=""/></dungeon></dungeons>
+		// <dungeons><dungeon Name="Woods1_Easy" Title="" WinJewel="dice"><level Width="" Height="" Builders="" Monsters="encounter" Features="encounter"/></dungeon></dungeons>
 		public static void LoadBlueprints()
 		{
 			if (_Factory != null)
@@ -82,6 +84,8 @@ namespace QualeVel
 					if (LevelNode.HasAttribute("Height"))
 						Level.Height = Convert.ToInt32(LevelNode.GetAttribute("Height"));
 					Level.Builders = LevelNode.GetAttribute("Builders");
+					Level.Monsters = LevelNode.GetAttribute("Monsters");
+					Level.Features = LevelNode.GetAttribute("Features");
 					Dungeon.Levels.Add(Level);
 				}
 				_Factory.Dungeons[Dungeon.Name] = Dungeon;

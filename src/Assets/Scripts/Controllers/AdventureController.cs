@@ -342,16 +342,10 @@ namespace QualeVel
 
 		void CreatePlayer()
 		{
-			string Class = PickClassView.SelectedClass;
-			string Hero = "Player_" + Class;
-			if (!ActorFactory.Factory.Blueprints.ContainsKey(Hero))
-			{
-				Hero = "Player";
-			}
-			Player = ActorFactory.CreateActor(Hero);
+			Player = ActorFactory.CreateActor("Player");
 			Player.ID = "Player";
 
-			PlayerClass = new AdventuringClass(Class);
+			PlayerClass = new AdventuringClass(PickClassView.SelectedClass);
 			SelectDefaultMelee();
 
 			Equip(PickEquipmentView.Weapon, false);
@@ -596,28 +590,38 @@ namespace QualeVel
 			LevelText.transform.position = GameObject.Find("_UICamera").transform.position + new Vector3(0, 0, 200);
 		}
 
-		// Encounter tables per floor: "<dungeon>_<floor>_Monsters", else "<dungeon>_Monsters".
-		static string RollFloorTable(string Kind)
+		// The current floor's encounter table of that kind (Dungeons.xml <level Monsters Features>), or null.
+		static DungeonLevelBlueprint CurrentFloor
 		{
-			string[] Names = new string[] { _CurrentDungeon + "_" + _CurrentLevel + "_" + Kind, _CurrentDungeon + "_" + Kind };
-			foreach (string Name in Names)
+			get
 			{
-				if (EncounterManager.Encounters != null && EncounterManager.Encounters.ContainsKey(Name))
+				DungeonBlueprint Dungeon;
+				if (!DungeonFactory.Factory.Dungeons.TryGetValue(_CurrentDungeon, out Dungeon) || Dungeon.Levels.Count == 0)
 				{
-					return EncounterManager.RollOneFrom(Name);
+					return null;
 				}
+				return Dungeon.Levels[Mathf.Clamp(_CurrentLevel, 1, Dungeon.Levels.Count) - 1];
 			}
-			return null;
+		}
+
+		static string RollFrom(string Table)
+		{
+			if (string.IsNullOrEmpty(Table))
+			{
+				return null;
+			}
+			EncounterManager.Init();
+			return EncounterManager.RollOneFrom(Table);
 		}
 
 		public static string GetRandomMonster()
 		{
-			return RollFloorTable("Monsters");
+			return (CurrentFloor == null) ? null : RollFrom(CurrentFloor.Monsters);
 		}
 
 		public static string GetRandomFeature()
 		{
-			return RollFloorTable("Features");
+			return (CurrentFloor == null) ? null : RollFrom(CurrentFloor.Features);
 		}
 
 		// Shop "random item": unlocks one not-yet-owned item of that type for the class.
@@ -1031,7 +1035,7 @@ namespace QualeVel
 				Wait();
 				return;
 			}
-			if (Command == "CommandSystem")
+			if (Command.EndsWith("CommandSystem"))
 			{
 				Views.SetView("System");
 				return;
@@ -1194,14 +1198,6 @@ namespace QualeVel
 				else if (InputManager.GetInputDown("Ability 4"))
 				{
 					UseAbility(4);
-				}
-				else if (InputManager.GetInputDown("Use Item"))
-				{
-					Views.FireCommand("Item");
-				}
-				else if (InputManager.GetInputDown("System"))
-				{
-					Views.SetView("System");
 				}
 			}
 			Views.AnyKeyDown();
