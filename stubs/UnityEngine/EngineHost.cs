@@ -58,23 +58,25 @@ namespace UnityEngine
 			}
 		}
 
-		public static IEnumerable<Component> ActiveComponents()
+		public static List<Component> ActiveComponents()
 		{
-			foreach (GameObject Go in Objects.ToArray())
+			List<Component> Active = new List<Component>();
+			foreach (GameObject Go in Objects)
 			{
 				if (!Go.activeInHierarchy)
 				{
 					continue;
 				}
-				foreach (Component c in Go.Components.ToArray())
+				foreach (Component c in Go.Components)
 				{
 					Behaviour b = c as Behaviour;
 					if (!c.bDestroyed && (b == null || b.enabled))
 					{
-						yield return c;
+						Active.Add(c);
 					}
 				}
 			}
+			return Active;
 		}
 
 		public static void FlushDestroys()
