@@ -16,11 +16,12 @@ namespace Player
 			{ "Adventure", new[] { "QualeVel.AdventureController" } },
 		};
 
-		// The dungeon map is drawn around the world origin and both cameras' points are raycast in one physics world, so the
-		// adventure's interface sits away from it.
+		// The dungeon and town maps are drawn around the world origin and both cameras' points are raycast in one physics
+		// world, so the interface of those scenes sits away from them.
 		static readonly Dictionary<string, Vector3> UICameraPositions = new Dictionary<string, Vector3>
 		{
 			{ "Adventure", new Vector3(10000, 0, -100) },
+			{ "Town", new Vector3(10000, 0, -100) },
 		};
 
 		public static void Build(string _Scene)

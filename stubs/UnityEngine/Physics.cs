@@ -1,16 +1,19 @@
-// Stand-in for the Unity engine's Physics (stubs/UnityEngine): RaycastAll against the enabled colliders of active objects, each an axis-aligned box.
+// Stand-in for the Unity engine's Physics (stubs/UnityEngine): RaycastAll against the enabled colliders of active objects, each an axis-aligned box;
+// objects on layer 2 (Ignore Raycast) are skipped, as by Unity's default layer mask.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public static class Physics
 	{
+		const int IgnoreRaycastLayer = 2;
+
 		public static RaycastHit[] RaycastAll(Vector3 _Origin, Vector3 _Direction)
 		{
 			List<RaycastHit> Hits = new List<RaycastHit>();
 			foreach (GameObject Go in EngineHost.Objects.ToArray())
 			{
-				if (!Go.activeInHierarchy)
+				if (!Go.activeInHierarchy || Go.layer == IgnoreRaycastLayer)
 				{
 					continue;
 				}

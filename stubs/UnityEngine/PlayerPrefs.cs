@@ -73,6 +73,17 @@ namespace UnityEngine
 			}
 		}
 
+		public static void SetString(string key, string value)
+		{
+			lock (Sync)
+			{
+				EnsureLoaded();
+				_Ints.Remove(key);
+				_Strings[key] = value;
+				Write();
+			}
+		}
+
 		private static string CurrentFolder()
 		{
 			return Application.persistentDataPath;

@@ -27,6 +27,7 @@ namespace Game.Tests
 			QuestManager.NewQuests.Clear();
 			QuestManager.CompletedQuestsMessages.Clear();
 			QuestManager.QuestStages.Clear();
+			QualeVel.TemporaryFontPool.SmallFontQueue.Clear();
 			if (_BeforeStart != null)
 			{
 				_BeforeStart();

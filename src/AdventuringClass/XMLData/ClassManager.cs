@@ -91,7 +91,7 @@ public static class ClassManager
 	
 	public static void SetClassLevel (string Class, int Level)
 	{
-		Rules.SetGamestateInt("Level_"+Class,Level);
+		Rules.SetGamestateInt(Class+"_Level",Level);
 	}
 	
 	public static void SetSelectedAbility (string Class, int Level, string Selection)
@@ -297,6 +297,8 @@ public static class ClassManager
 				Ability.Dungeon = Reader.GetAttribute("Dungeon");
 				Ability.Stamina = Reader.GetAttribute("Stamina");
 				Ability.AdventuringClass = theClass.ID;
+				if (Reader.GetAttribute("Level") != null)
+					theClass.Abilities.Add(Reader.GetAttribute("Level"),Ability);
 				Reader.Read();
 				Ability.Description = Reader.Value;
 				try

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace QualeVel
@@ -27,10 +28,8 @@ namespace QualeVel
 			this.Controls["DialogBackground"].AddChild("BuildingBackground", new ViewImage("TownUIAtlas1,deco_bg", exPlane.Anchor.MidCenter, ViewControlAnchor.TopLeft, new Vector3(40, -40, -2), false, 1.0f));
 			this.Controls["DialogBackground"]["BuildingBackground"].AddChild("Building", new ViewImage("BaseAtlas1,Blank", exPlane.Anchor.MidCenter, ViewControlAnchor.MidCenter, new Vector3(0, 0, -1), false, 1.0f));
 
-			this.Controls["DialogBackground"].AddChild("JobText", new ViewLabel("Job Title", ViewLabelSize.Medium, ViewControlAnchor.TopLeft, new Vector3(300, -40, -2)));
-			this.Controls["DialogBackground"].AddChild("JobText2", new ViewLabel("Job Building", ViewLabelSize.Medium, ViewControlAnchor.TopLeft, new Vector3(300, -80, -2)));
-			this.Controls["DialogBackground"].AddChild("JobText3", new ViewLabel("Job Time", ViewLabelSize.Medium, ViewControlAnchor.TopLeft, new Vector3(300, -120, -2)));
-			this.Controls["DialogBackground"].AddChild("JobText4", new ViewLabel("Job Description", ViewLabelSize.Small, ViewControlAnchor.TopLeft, new Vector3(40, -200, -2)));
+			this.Controls["DialogBackground"].AddChild("JobText2", new ViewLabel("Job Building", ViewLabelSize.Medium, ViewControlAnchor.TopLeft, new Vector3(300, -40, -2)));
+			this.Controls["DialogBackground"].AddChild("JobText3", new ViewLabel("Job Time", ViewLabelSize.Medium, ViewControlAnchor.TopLeft, new Vector3(300, -80, -2)));
 			this.Controls["DialogBackground"].AddChild("JobText5", new ViewLabel(string.Empty, ViewLabelSize.Medium, ViewControlAnchor.BotCenter, new Vector3(0, 120, -2)));
 		}
 
@@ -103,10 +102,13 @@ namespace QualeVel
 			BuildingID = Building.ID;
 
 			ViewControl Dialog = this.Controls["DialogBackground"];
-			(Dialog["JobText"] as ViewLabel).Text = GetProperty("Text", JobID);
 			(Dialog["JobText2"] as ViewLabel).Text = Building.GetBlueprint().GetTag("DisplayName", Building.Blueprint);
 			(Dialog["JobText3"] as ViewLabel).Text = "Time: " + FormatDuration(GetProperty("Duration", string.Empty));
-			(Dialog["JobText4"] as ViewLabel).Text = GetProperty("Description", string.Empty);
+			if (Dialog.HasChild("JobTile"))
+			{
+				Dialog.RemoveChild("JobTile");
+			}
+			Dialog.AddChild("JobTile", new JobTileControl(JobProperties, ViewControlAnchor.TopCenter, new Vector3(0, -200, -2)));
 			SpriteManager.Instance.SetSprite(Dialog["BuildingBackground"]["Building"].Elements["ButtonFace"], Building.GetBlueprint().GetTag("Image_Default", "BaseAtlas1,Blank"));
 
 			for (int i = 0; i < 4; i++)
@@ -149,6 +151,17 @@ namespace QualeVel
 			return Default;
 		}
 
+		// The handler's <Handler>IsAvailable (ForgeSmelt_ needs 5 ore, WoodmillSaw_ 5 lumber), when it has one
+		bool IsAvailable()
+		{
+			MethodInfo Method = typeof(JobHandlers).GetMethod(GetProperty("Handler", string.Empty) + "IsAvailable", BindingFlags.Public | BindingFlags.Static);
+			if (Method == null)
+			{
+				return true;
+			}
+			return (bool)Method.Invoke(null, Method.GetParameters().Length == 0 ? null : new object[] { BuildingID });
+		}
+
 		// "<n>h", "<n>m" or "<n>s", as JobController.StartJob reads it
 		static string FormatDuration(string Duration)
 		{
@@ -177,7 +190,12 @@ namespace QualeVel
 
 			if (Command == "Start")
 			{
-				if (JobController.CheckJobResources(JobID))
+				if (!IsAvailable())
+				{
+					SoundManager.PlaySound("AbilityFail");
+					ViewManager.Manager.ShowDialog("You don't have enough resources for this job.", "Insufficent Resources");
+				}
+				else if (JobController.CheckJobResources(JobID))
 				{
 					JobController.StartJob(JobID, BuildingID);
 				}

@@ -1,4 +1,6 @@
 // Stand-in for the cInput asset (stubs/Plugins): an action-name to key-name map, polled through the engine's Input.
+// As cInput does, the bindings are kept in PlayerPrefs whenever they change, and an action set again (as the game
+// sets them all at every start) keeps its saved binding: a key rebound with ChangeKey survives a restart.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,6 +21,11 @@ public static class cInput
 	// The frame in which ClearDownInputs was last called: key presses of that frame are consumed.
 	static int ClearedFrame = -1;
 
+	const string SavedKey = "cInput_bindings";
+
+	// Polls for the key that ChangeKey waits for, as cInput's own object does.
+	static cInputScanner Scanner;
+
 	public static float deadzone { get; set; }
 
 	public static void SetKey(string _Action, string _Primary)
@@ -32,9 +39,7 @@ public static class cInput
 		{
 			return;
 		}
-		Binding b = new Binding();
-		b.Primary = _Primary;
-		b.Secondary = _Secondary;
+		Binding b = Saved(_Action) ?? new Binding { Primary = _Primary, Secondary = _Secondary };
 		if (!Current.ContainsKey(_Action))
 		{
 			Actions.Add(_Action);
@@ -49,6 +54,69 @@ public static class cInput
 		{
 			Current[Pair.Key] = new Binding { Primary = Pair.Value.Primary, Secondary = Pair.Value.Secondary };
 		}
+		Save();
+	}
+
+	// Waits for the next key pressed (a mouse button is not a key) and binds it to action _Index in slot _Slot
+	// (1 primary, 2 secondary). Until then, and in the frame the key is taken, no action reads as pressed.
+	public static void ChangeKey(int _Index, int _Slot)
+	{
+		if (_Index < 0 || _Index >= Actions.Count || (_Slot != 1 && _Slot != 2))
+		{
+			return;
+		}
+		if (Scanner == null)
+		{
+			GameObject Host = new GameObject("cInput");
+			UnityEngine.Object.DontDestroyOnLoad(Host);
+			Scanner = Host.AddComponent<cInputScanner>();
+		}
+		Scanner.Index = _Index;
+		Scanner.Slot = _Slot;
+	}
+
+	public static bool scanning
+	{
+		get { return Scanner != null && Scanner.Index >= 0; }
+	}
+
+	internal static void Bind(int _Index, int _Slot, string _Key)
+	{
+		Binding b = Current[Actions[_Index]];
+		if (_Slot == 1)
+		{
+			b.Primary = _Key;
+		}
+		else
+		{
+			b.Secondary = _Key;
+		}
+		ClearedFrame = Time.frameCount;
+		Save();
+	}
+
+	// One line an action: "name=primary|secondary".
+	static void Save()
+	{
+		List<string> Lines = new List<string>();
+		foreach (string Action in Actions)
+		{
+			Lines.Add(Action + "=" + Current[Action].Primary + "|" + Current[Action].Secondary);
+		}
+		PlayerPrefs.SetString(SavedKey, string.Join("\n", Lines));
+	}
+
+	static Binding Saved(string _Action)
+	{
+		foreach (string Line in PlayerPrefs.GetString(SavedKey).Split('\n'))
+		{
+			if (Line.StartsWith(_Action + "=", StringComparison.Ordinal))
+			{
+				string[] Keys = Line.Substring(_Action.Length + 1).Split('|');
+				return new Binding { Primary = Keys[0] == string.Empty ? null : Keys[0], Secondary = Keys[1] == string.Empty ? null : Keys[1] };
+			}
+		}
+		return null;
 	}
 
 	public static void ClearDownInputs()
@@ -74,7 +142,7 @@ public static class cInput
 	public static bool GetKeyDown(string _Action)
 	{
 		Binding b;
-		if (Cleared || _Action == null || !Current.TryGetValue(_Action, out b))
+		if (Cleared || scanning || _Action == null || !Current.TryGetValue(_Action, out b))
 		{
 			return false;
 		}
@@ -83,7 +151,7 @@ public static class cInput
 
 	public static bool anyKeyDown
 	{
-		get { return !Cleared && Input.anyKeyDown; }
+		get { return !Cleared && !scanning && Input.anyKeyDown; }
 	}
 
 	// Slot 0 is the action's name, 1 its primary key, 2 its secondary key; an empty string where nothing is bound.
@@ -141,5 +209,29 @@ public static class cInput
 	{
 		KeyCode Code;
 		return ToKeyCode(_Name, out Code) && Input.GetKeyDown(Code);
+	}
+}
+
+// cInput's own object: takes the next key pressed for ChangeKey.
+public class cInputScanner : MonoBehaviour
+{
+	public int Index = -1;
+	public int Slot;
+
+	void Update()
+	{
+		if (Index < 0)
+		{
+			return;
+		}
+		foreach (KeyCode Code in Enum.GetValues(typeof(KeyCode)))
+		{
+			if (Code != KeyCode.None && Input.GetKeyDown(Code))
+			{
+				cInput.Bind(Index, Slot, Code.ToString());
+				Index = -1;
+				return;
+			}
+		}
 	}
 }

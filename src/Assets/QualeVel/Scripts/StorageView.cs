@@ -38,10 +38,14 @@ namespace QualeVel
 			this["ItemPanel"].Anchor = ViewControlAnchor.TopLeft;
 			this["ItemPanel"].Position = new Vector3(0, 0, 0);
 			this["ItemPanel"].Offset = new Vector3(0, 0, 0);
-			this["ItemPanel"].Width = 4096;
 			this["ItemPanel"].Height = 400;
 
 			AddControl("EmptyText", new ViewLabel("Nothing stored here yet.", ViewLabelSize.Medium, ViewControlAnchor.MidCenter, new Vector3(0, 0, -1)));
+		}
+
+		public override void ViewLayout(bool bResized)
+		{
+			this["ItemPanel"].Width = Panel.Width;
 		}
 
 		public override void EnterView()
@@ -59,12 +63,15 @@ namespace QualeVel
 			this["ItemPanel"].Clear();
 
 			List<string> Items = Rules.GetItemsOfType(Tab, Class);
-			float X = -400;
+			// Three cards fit across the screen; drag sideways for the rest
+			float X = -300;
 			foreach (string Item in Items)
 			{
 				this["ItemPanel"].AddChild("Item:" + Item, new ItemCardControl(Item, new Vector3(X, -60, -10), 1));
 				X += 300;
 			}
+			(this["ItemPanel"] as ViewPanel).ScrollMin = -Mathf.Max(0, 300 * (Items.Count - 3));
+			(this["ItemPanel"] as ViewPanel).ScrollMax = 0;
 
 			this["EmptyText"].bHidden = Items.Count > 0;
 			foreach (string C in Classes)

@@ -222,15 +222,11 @@ namespace QualeVel
 		{
 			if (bCanLevel && Level <= 0)
 			{
-				ViewEffects.FloatingBannerText("You haven't unlocked that ability yet.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("You haven't unlocked that ability yet.");
 			}
 			if (AdventureController.Controller.Stamina < GetStaminaCost())
 			{
-				ViewEffects.FloatingBannerText("Not enough stamina.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("Not enough stamina.");
 			}
 			return true;
 		}
@@ -239,6 +235,58 @@ namespace QualeVel
 		{
 			AdventureController.Controller.Stamina -= GetStaminaCost();
 			Player.pPhysics.bActed = true;
+		}
+
+		// Says why the ability can't be used; false, so a caller can return it.
+		protected bool Refuse(string _Text)
+		{
+			ViewEffects.FloatingBannerText(_Text);
+			SoundManager.PlaySound("AbilityFail");
+			return false;
+		}
+
+		// Hits every enemy within _Radius of _Center with this ability's damage; returns them.
+		protected List<Actor> HitEnemiesAround(Cell _Center, int _Radius, string _DamageType = "")
+		{
+			List<Actor> Targets = GetEnemiesAround(_Center, _Radius);
+			foreach (Actor A in Targets)
+			{
+				Player.pPhysics.AttackActor(this, A, 0, null, _DamageType);
+			}
+			return Targets;
+		}
+
+		// Moves the player up to _Steps empty spaces towards _Dir and spends the stamina; refuses when the first space is taken.
+		protected bool Dash(string _Dir, int _Steps)
+		{
+			Cell Destination = Player.CurrentCell;
+			for (int i = 0; i < _Steps; i++)
+			{
+				Cell Next = Destination.GetCellFromDirection(_Dir);
+				if (Next == null || !Next.IsWalkable() || Next.CombatObject != null)
+				{
+					break;
+				}
+				Destination = Next;
+			}
+			if (Destination == Player.CurrentCell)
+			{
+				return Refuse("There's something in the way.");
+			}
+			AdventureController.Controller.Stamina -= GetStaminaCost();
+			Destination.AddActor(Player);
+			Player.pPhysics.HurryWalk();
+			Player.PlaySound("leaves");
+			return true;
+		}
+
+		// Spends the turn and hits one creature with this ability's damage.
+		protected void Shoot(Actor _Target, string _Animation)
+		{
+			SpendTurn();
+			Player.pPhysics.Skeleton.PlaySpriterAnimation(_Animation);
+			Player.PlaySound("zap");
+			Player.pPhysics.AttackActor(this, _Target, 0, null);
 		}
 
 		// First visible creature (not the player) in a straight line, stopping at walls.

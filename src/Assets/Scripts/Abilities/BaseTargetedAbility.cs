@@ -62,12 +62,35 @@ namespace QualeVel
 			Cell C = AdventureController.Controller.CurrentMap.GetCell(x, y);
 			if (C == null || !C.Visible || Player.CurrentCell.DistanceTo(C) > GetRange())
 			{
-				ViewEffects.FloatingBannerText("That's out of range.");
-				SoundManager.PlaySound("AbilityFail");
 				AdventureController.Controller.Views.SetView("Dungeon");
-				return false;
+				return Refuse("That's out of range.");
 			}
 			return true;
+		}
+
+		// Spends the turn and bursts over the selected area (fire, or a magic burst), hitting every enemy in it.
+		protected void Burst(int x, int y, string _Animation, string _Sound, bool bFire)
+		{
+			Cell Center = AdventureController.Controller.CurrentMap.GetCell(x, y);
+			SpendTurn();
+			Player.PlaySpriterAnimation(_Animation);
+			Player.PlaySound(_Sound);
+			int n = 0;
+			foreach (Cell C in Center.GetAdjacentCells(GetRadius(), true))
+			{
+				if (bFire)
+				{
+					C.Flames(n * 0.03f);
+				}
+				else
+				{
+					C.PlayOneoffAnimation("spells/groundfire", 0.1f, new UnityEngine.Vector3(0, 0, -50));
+				}
+				n++;
+			}
+			HitEnemiesAround(Center, GetRadius(), bFire ? "Fire" : string.Empty);
+			Player.FireEvent(new ActorEvent("GenericWeaponTriggerUltimate", "Cell", Center));
+			AdventureController.Controller.Views.SetView("Dungeon");
 		}
 	}
 }

@@ -58,24 +58,10 @@ namespace QualeVel
 		public override ViewTargetedAbility._OnSelected GetOnSelected()
 		{
 			return delegate (int x, int y) {
-				if (!InRange(x, y))
+				if (InRange(x, y))
 				{
-					return;
+					Burst(x, y, "blockhead/throw", "zap", false);
 				}
-				Cell Center = AdventureController.Controller.CurrentMap.GetCell(x, y);
-				SpendTurn();
-				Player.pPhysics.Skeleton.PlaySpriterAnimation("blockhead/throw");
-				Player.PlaySound("zap");
-				foreach (Cell C in Center.GetAdjacentCells(GetRadius(), true))
-				{
-					C.PlayOneoffAnimation("spells/groundfire", 0.1f, new UnityEngine.Vector3(0, 0, -50));
-				}
-				foreach (Actor A in GetEnemiesAround(Center, GetRadius()))
-				{
-					Player.pPhysics.AttackActor(this, A, 0, null);
-				}
-				Player.FireEvent(new ActorEvent("GenericWeaponTriggerUltimate", "Cell", Center));
-				AdventureController.Controller.Views.SetView("Dungeon");
 			};
 		}
 	}

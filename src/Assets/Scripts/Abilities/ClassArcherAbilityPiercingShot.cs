@@ -75,9 +75,7 @@ namespace QualeVel
 			}
 			if (Targets.Count == 0)
 			{
-				ViewEffects.FloatingBannerText("There's no enemy in that direction.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's no enemy in that direction.");
 			}
 			SpendTurn();
 			Player.pPhysics.Skeleton.PlaySpriterAnimation("blockhead/throw");

@@ -43,38 +43,13 @@ namespace QualeVel
 			{
 				return false;
 			}
-			int Steps = 2;
-			if (Level >= 2)
+			if (Dash(Dir, (Level >= 2) ? 3 : 2))
 			{
-				Steps = 3;
+				Player.pPhysics.bActed = Level < 3;
+				Player.pPhysics.Skeleton.PlaySpriterAnimation("blockhead/archer_roll");
+				Player.FireEvent("AfterArcherRoll");
+				AdventureController.Controller.SelectDefaultMelee();
 			}
-			Cell Destination = Player.CurrentCell;
-			for (int i = 0; i < Steps; i++)
-			{
-				Cell Next = Destination.GetCellFromDirection(Dir);
-				if (Next == null || !Next.IsWalkable() || Next.CombatObject != null)
-				{
-					break;
-				}
-				Destination = Next;
-			}
-			if (Destination == Player.CurrentCell)
-			{
-				ViewEffects.FloatingBannerText("There's something in the way.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
-			}
-			AdventureController.Controller.Stamina -= GetStaminaCost();
-			if (Level < 3)
-			{
-				Player.pPhysics.bActed = true;
-			}
-			Player.pPhysics.Skeleton.PlaySpriterAnimation("blockhead/archer_roll");
-			Player.PlaySound("leaves");
-			Destination.AddActor(Player);
-			Player.pPhysics.HurryWalk();
-			Player.FireEvent("AfterArcherRoll");
-			AdventureController.Controller.SelectDefaultMelee();
 			return false;
 		}
 	}

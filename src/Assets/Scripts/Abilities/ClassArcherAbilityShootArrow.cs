@@ -63,15 +63,10 @@ namespace QualeVel
 			Actor Target = FindTargetInDirection(Dir, 7);
 			if (Target == null)
 			{
-				ViewEffects.FloatingBannerText("There's no enemy in that direction.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's no enemy in that direction.");
 			}
 			Cell TargetCell = Target.CurrentCell;
-			SpendTurn();
-			Player.pPhysics.Skeleton.PlaySpriterAnimation("blockhead/throw");
-			Player.PlaySound("zap");
-			Player.pPhysics.AttackActor(this, Target, 0, null);
+			Shoot(Target, "blockhead/throw");
 			Player.FireEvent(new ActorEvent("AfterShootArrow", "Target", Target, "Cell", TargetCell));
 			AdventureController.Controller.SelectDefaultMelee();
 			return false;

@@ -55,9 +55,7 @@ namespace QualeVel
 			Cell Center = Player.CurrentCell.GetCellFromDirection(Dir);
 			if (Center == null || Center.IsOccluding())
 			{
-				ViewEffects.FloatingBannerText("There's something blocking the way.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's something blocking the way.");
 			}
 			SpendTurn();
 			Player.pPhysics.Skeleton.PlaySpriterAnimation("blockhead/throw2");
@@ -68,10 +66,7 @@ namespace QualeVel
 				C.Flames(n * 0.05f);
 				n++;
 			}
-			foreach (Actor A in GetEnemiesAround(Center, 1))
-			{
-				Player.pPhysics.AttackActor(this, A, 0, null, "Fire");
-			}
+			HitEnemiesAround(Center, 1, "Fire");
 			AdventureController.Controller.SelectDefaultMelee();
 			return false;
 		}

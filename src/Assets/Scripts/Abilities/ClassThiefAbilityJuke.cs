@@ -47,32 +47,10 @@ namespace QualeVel
 			{
 				return false;
 			}
-			int Steps = 1;
-			if (Level >= 2)
+			if (Dash(Dir, (Level >= 2) ? 2 : 1))
 			{
-				Steps = 2;
+				AdventureController.Controller.SelectDefaultMelee();
 			}
-			Cell Destination = Player.CurrentCell;
-			for (int i = 0; i < Steps; i++)
-			{
-				Cell Next = Destination.GetCellFromDirection(Dir);
-				if (Next == null || !Next.IsWalkable() || Next.CombatObject != null)
-				{
-					break;
-				}
-				Destination = Next;
-			}
-			if (Destination == Player.CurrentCell)
-			{
-				ViewEffects.FloatingBannerText("There's something in the way.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
-			}
-			AdventureController.Controller.Stamina -= GetStaminaCost();
-			Destination.AddActor(Player);
-			Player.pPhysics.HurryWalk();
-			Player.PlaySound("leaves");
-			AdventureController.Controller.SelectDefaultMelee();
 			return false;
 		}
 	}

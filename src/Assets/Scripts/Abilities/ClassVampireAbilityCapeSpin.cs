@@ -54,21 +54,16 @@ namespace QualeVel
 
 		public override bool OnActivated()
 		{
-			List<Actor> Targets = GetEnemiesAround(Player.CurrentCell, 1);
-			if (Targets.Count == 0)
+			if (GetEnemiesAround(Player.CurrentCell, 1).Count == 0)
 			{
-				ViewEffects.FloatingBannerText("There's no enemy next to you.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's no enemy next to you.");
 			}
 			AdventureController.Controller.Stamina -= GetStaminaCost();
 			Player.PlaySpriterAnimation("whirlwind/whirlwind");
 			Player.PlaySound("leaves");
-			foreach (Actor A in Targets)
+			foreach (Actor A in HitEnemiesAround(Player.CurrentCell, 1))
 			{
-				string Away = Player.CurrentCell.GetDirectionFromCell(A.CurrentCell);
-				Player.pPhysics.AttackActor(this, A, 0, null);
-				if (Level >= 2 && !A.Dead && !A.bDestroyed && !A.IsBoss() && A.Push(Away))
+				if (Level >= 2 && !A.IsBoss() && A.Push(Player.CurrentCell.GetDirectionFromCell(A.CurrentCell)))
 				{
 					Player.FireEvent(new ActorEvent("AfterShove", "Target", A));
 				}

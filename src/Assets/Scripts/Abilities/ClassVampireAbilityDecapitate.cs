@@ -55,9 +55,7 @@ namespace QualeVel
 			Actor Target = FindTargetInDirection(Dir, 1);
 			if (Target == null)
 			{
-				ViewEffects.FloatingBannerText("There's no enemy in that direction.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's no enemy in that direction.");
 			}
 			Parts.Combat TargetCombat = Target.GetPart<Parts.Combat>();
 			int Threshold = TargetCombat._MaxHealth / 2;

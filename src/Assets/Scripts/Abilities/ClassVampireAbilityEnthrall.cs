@@ -25,10 +25,6 @@ namespace QualeVel
 
 		public override int GetStaminaCost()
 		{
-			if (Level >= 3)
-			{
-				return 2;
-			}
 			return 3;
 		}
 
@@ -44,9 +40,9 @@ namespace QualeVel
 		public override string[] GetLevelTextLines()
 		{
 			return new string[] {
-				"Turn the first enemy within 3 spaces into an ally.",
+				"Turn the first enemy within 3 spaces into an ally for 5 turns.",
 				"Reach enemies within 5 spaces.",
-				"Enthralling costs 1 less stamina.",
+				"Every other enemy also holds still for 2 turns.",
 			};
 		}
 
@@ -59,18 +55,18 @@ namespace QualeVel
 			Actor Target = FindTargetInDirection(Dir, GetRange());
 			if (Target == null || !Target.IsHostile())
 			{
-				ViewEffects.FloatingBannerText("There's no enemy in that direction.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's no enemy in that direction.");
 			}
 			if (Target.IsBoss())
 			{
-				ViewEffects.FloatingBannerText("That creature is too strong to enthrall.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("That creature is too strong to enthrall.");
 			}
 			SpendTurn();
-			Target.SetHostile(false);
+			Target.ApplyEffect(new Parts.Enthralled(5));
+			if (Level >= 3)
+			{
+				Player.ApplyEffect(new Parts.Enthralling(2));
+			}
 			Player.PlaySound("Enthrall");
 			AdventureController.Controller.SelectDefaultMelee();
 			return false;

@@ -1,9 +1,7 @@
-using System.Collections.Generic;
-
 namespace QualeVel
 {
-	// Cleave: one swing that hits every enemy next to you.
-	class ClassWarriorActivatedCleave : BaseActivatedAbility
+	// Cleave: once activated, bumping an enemy hits every creature next to you (ActorPhysics, command "Cleave").
+	class ClassWarriorActivatedCleave : BaseMeleeAbility
 	{
 		public override string GetName()
 		{
@@ -17,7 +15,7 @@ namespace QualeVel
 
 		public override string GetCommand()
 		{
-			return "ActivatedCleave";
+			return "Cleave";
 		}
 
 		public override string GetSprite()
@@ -25,47 +23,23 @@ namespace QualeVel
 			return "FarmerAbilityAtlas,icon_skill_cleave_highlight";
 		}
 
-		public override int GetStaminaCost()
+		public override string GetDescription()
 		{
-			return 2;
+			return "Press icon to use, then attack an enemy next to you.";
 		}
 
-		public override int GetDamageModifier()
+		public override int GetStaminaCost()
 		{
-			if (Level >= 2)
-			{
-				return Level - 1;
-			}
-			return 0;
+			return System.Math.Max(0, 3 - System.Math.Max(1, Level));
 		}
 
 		public override string[] GetLevelTextLines()
 		{
 			return new string[] {
-				"Hit every enemy next to you.",
-				"Cleave deals 1 extra damage.",
-				"Cleave deals 2 extra damage.",
+				"Your attacks hit every enemy next to you, for 2 stamina.",
+				"Cleaving costs 1 stamina.",
+				"Cleaving costs no stamina.",
 			};
-		}
-
-		public override bool OnActivated()
-		{
-			List<Actor> Targets = GetEnemiesAround(Player.CurrentCell, 1);
-			if (Targets.Count == 0)
-			{
-				ViewEffects.FloatingBannerText("There's no enemy next to you.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
-			}
-			AdventureController.Controller.Stamina -= GetStaminaCost();
-			Player.PlaySound("cleave");
-			Player.PlaySpriterAnimation("blockhead/warrior_cleave");
-			foreach (Actor A in Targets)
-			{
-				A.PlaySound("Splat");
-				Player.pPhysics.AttackActor(this, A, 0, null);
-			}
-			return true;
 		}
 	}
 }

@@ -82,9 +82,7 @@ namespace QualeVel
 			}
 			if (Target == null && Destination == Player.CurrentCell)
 			{
-				ViewEffects.FloatingBannerText("There's something in the way.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's something in the way.");
 			}
 			Cell HitCell = Destination;
 			if (Target != null)

@@ -54,20 +54,16 @@ namespace QualeVel
 
 		public override bool OnActivated()
 		{
-			List<Actor> Targets = GetEnemiesAround(Player.CurrentCell, GetRadius());
-			if (Targets.Count == 0)
+			if (GetEnemiesAround(Player.CurrentCell, GetRadius()).Count == 0)
 			{
-				ViewEffects.FloatingBannerText("There's no enemy close enough.");
-				SoundManager.PlaySound("AbilityFail");
-				return false;
+				return Refuse("There's no enemy close enough.");
 			}
 			AdventureController.Controller.Stamina -= GetStaminaCost();
 			Player.PlaySpriterAnimation("whirlwind/whirlwind");
 			Player.PlaySound("cleave");
-			foreach (Actor A in Targets)
+			foreach (Actor A in HitEnemiesAround(Player.CurrentCell, GetRadius()))
 			{
 				Player.FireEvent(new ActorEvent("GenericWeaponTriggerUltimate", "Target", A, "Cell", A.CurrentCell));
-				Player.pPhysics.AttackActor(this, A, 0, null);
 			}
 			return true;
 		}

@@ -63,26 +63,10 @@ namespace QualeVel
 		public override ViewTargetedAbility._OnSelected GetOnSelected()
 		{
 			return delegate (int x, int y) {
-				if (!InRange(x, y))
+				if (InRange(x, y))
 				{
-					return;
+					Burst(x, y, "blockhead/staff_attack", "Blast1", true);
 				}
-				Cell Center = AdventureController.Controller.CurrentMap.GetCell(x, y);
-				SpendTurn();
-				Player.PlaySpriterAnimation("blockhead/staff_attack");
-				Player.PlaySound("Blast1");
-				int n = 0;
-				foreach (Cell C in Center.GetAdjacentCells(GetRadius(), true))
-				{
-					C.Flames(n * 0.03f);
-					n++;
-				}
-				foreach (Actor A in GetEnemiesAround(Center, GetRadius()))
-				{
-					Player.pPhysics.AttackActor(this, A, 0, null, "Fire");
-				}
-				Player.FireEvent(new ActorEvent("GenericWeaponTriggerUltimate", "Cell", Center));
-				AdventureController.Controller.Views.SetView("Dungeon");
 			};
 		}
 	}

@@ -67,18 +67,13 @@ namespace QualeVel
 					return;
 				}
 				Actor Target = AdventureController.Controller.CurrentMap.GetCell(x, y).CombatObject;
+				AdventureController.Controller.Views.SetView("Dungeon");
 				if (Target == null || Target.IsPlayer())
 				{
-					ViewEffects.FloatingBannerText("There's nothing there to hit.");
-					SoundManager.PlaySound("AbilityFail");
-					AdventureController.Controller.Views.SetView("Dungeon");
+					Refuse("There's nothing there to hit.");
 					return;
 				}
-				SpendTurn();
-				Player.PlaySpriterAnimation("blockhead/staff_attack");
-				Player.PlaySound("zap");
-				Player.pPhysics.AttackActor(this, Target, 0, null);
-				AdventureController.Controller.Views.SetView("Dungeon");
+				Shoot(Target, "blockhead/staff_attack");
 			};
 		}
 	}

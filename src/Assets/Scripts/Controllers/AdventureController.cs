@@ -44,15 +44,16 @@ namespace QualeVel
 		public static string OriginalAccessory;
 		public static string OriginalConsumable;
 
-		public static List<string> WeaponLootTable1 = new List<string>();
-		public static List<string> WeaponLootTable2 = new List<string>();
-		public static List<string> WeaponLootTable3 = new List<string>();
-		public static List<string> ArmorLootTable1 = new List<string>();
-		public static List<string> ArmorLootTable2 = new List<string>();
-		public static List<string> ArmorLootTable3 = new List<string>();
-		public static List<string> AccessoryLootTable1 = new List<string>();
-		public static List<string> AccessoryLootTable2 = new List<string>();
-		public static List<string> AccessoryLootTable3 = new List<string>();
+		// Gear that chests and bosses drop, by tier (1 Woods, 2 Swamp, 3 Hills and Ice): item blueprints (Data/Blueprints.xml).
+		public static List<string> WeaponLootTable1 = new List<string> { "Pitchfork_Flaming", "Pitchfork_Rousing", "Pitchfork_Grappling", "Sword_Pushing", "Sword_Slimeslaying", "Sword_BitingFrost", "Staff_Freezing", "Staff_Frog", "Staff_Frostbarb", "Dagger_Poisoned", "Dagger_Wealth", "Bow_Stopping", "Fangs_Vampiric" };
+		public static List<string> WeaponLootTable2 = new List<string> { "Pitchfork_CropDuster", "Pitchfork_Manyheads", "Sword_Bloodletter", "Pike_Charging", "Staff_Missiles", "Staff_FireWhip", "Dagger_Dancing", "Dagger_OrbWeaver", "Dagger_FireStar", "Bow_Boomerang", "Bow_Cupids", "Bow_Inferno", "Fangs_Vampiric" };
+		public static List<string> WeaponLootTable3 = new List<string> { "Pitchfork_PumpkinChucker", "Glaive_Hoarfrost", "Pike_Inferno", "Staff_DancingFlames", "Dagger_FireStar", "Bow_Inferno", "Fangs_WispKing" };
+		public static List<string> ArmorLootTable1 = new List<string> { "FarmerArmor_Potter", "WarriorArmor_Vitality", "WizardArmor_Stormguard", "ThiefArmor_Vanishing", "ArcherArmor_Slimedodging", "ArcherArmor_Tumbleweed", "VampireArmor_EtherealMantle" };
+		public static List<string> ArmorLootTable2 = new List<string> { "FarmerArmor_PumpkinSack", "WarriorArmor_Shieldy", "WarriorArmor_Vitality", "WizardArmor_Stormguard", "ThiefArmor_Vanishing", "ArcherArmor_Tumbleweed", "VampireArmor_EtherealMantle" };
+		public static List<string> ArmorLootTable3 = new List<string> { "FarmerArmor_MasterPotter", "WarriorArmor_Shieldy", "WizardArmor_Stormguard", "ThiefArmor_Mongoose", "ArcherArmor_Tumbleweed", "VampireArmor_EtherealMantle" };
+		public static List<string> AccessoryLootTable1 = new List<string> { "Accessory_AlchemistsVial", "Accessory_LuckyCoin" };
+		public static List<string> AccessoryLootTable2 = new List<string> { "Accessory_AlchemistsVial", "Accessory_LuckyCoin", "Accessory_HelmOfFlames" };
+		public static List<string> AccessoryLootTable3 = new List<string> { "Accessory_HelmOfFlames", "Accessory_GodKey" };
 
 		public static string CurrentDungeon
 		{
@@ -254,6 +255,8 @@ namespace QualeVel
 			UICamera = GameObject.Find("_UICamera").GetComponent<Camera>();
 
 			CurrentDifficulty = DifficultyOf(_CurrentDungeon);
+			// Try Again (DungeonCompleteView) runs PickEquipmentView.Dungeon again; a new game sets only _CurrentDungeon.
+			PickEquipmentView.Dungeon = _CurrentDungeon;
 			Combat.KilledThisTurn = 0;
 			Combat.AlliesKilledThisTurn = 0;
 			Brain.Scary = 0;
@@ -351,7 +354,8 @@ namespace QualeVel
 			Equip(PickEquipmentView.Weapon, false);
 			Equip(PickEquipmentView.Armor, false);
 			Equip(PickEquipmentView.Accessory, false);
-			_ItemSlot = string.IsNullOrEmpty(PickEquipmentView.Consumable) ? string.Empty : PickEquipmentView.Consumable;
+			// The consumable wheel shows "NothingItem" when no consumable is owned
+			_ItemSlot = (string.IsNullOrEmpty(PickEquipmentView.Consumable) || PickEquipmentView.Consumable == "NothingItem") ? string.Empty : PickEquipmentView.Consumable;
 			UsesLeft = ItemUses(_ItemSlot);
 
 			Level = 1;
@@ -367,6 +371,13 @@ namespace QualeVel
 				return 1;
 			}
 			int Uses;
+			string Accessory = PickEquipmentView.Accessory;
+			if (ActorFactory.Factory.Blueprints[Item].HasTag("Potion") && !string.IsNullOrEmpty(Accessory) && ActorFactory.Factory.Blueprints.ContainsKey(Accessory)
+				&& int.TryParse(ActorFactory.Factory.Blueprints[Accessory].GetTag("Sips", "1"), out Uses) && Uses > 0)
+			{
+				// The Alchemist's Vial: each potion carried holds several sips.
+				return Uses;
+			}
 			if (int.TryParse(ActorFactory.Factory.Blueprints[Item].GetTag("Uses", "1"), out Uses) && Uses > 0)
 			{
 				return Uses;
@@ -465,13 +476,26 @@ namespace QualeVel
 
 			if ((Dungeon.Name ?? string.Empty).StartsWith("Tutorial"))
 			{
+				PopulateTutorial(M);
 				return;
 			}
 
 			Cell Far = FarthestWalkableCell(M, Start);
 			if (Far != null && Far != Start)
 			{
-				if (Floor >= Dungeon.Levels.Count)
+				if (Floor >= Dungeon.Levels.Count && EncounterManager.Encounters.ContainsKey("Boss_" + Dungeon.Name))
+				{
+					// The boss floor: the boss (and its company) stand at the far end; its BossDoor part leaves the chest that turns into the exit.
+					foreach (string Boss in EncounterManager.Generate("Boss_" + Dungeon.Name))
+					{
+						Cell At = Far.IsReallyEmpty() ? Far : Far.GetReallyEmptyCellWithin(4);
+						if (At != null)
+						{
+							At.AddActor(Boss);
+						}
+					}
+				}
+				else if (Floor >= Dungeon.Levels.Count)
 				{
 					Far.AddActor("ExitDoor");
 				}
@@ -500,6 +524,29 @@ namespace QualeVel
 					PlaceAwayFrom(M, Feature, Start, 2);
 				}
 			}
+		}
+
+		// Tutorial1Map's hallway (row 11, x 1-31), walked east: the sheep that runs ahead to the door, the slimes and the chest of
+		// each lesson in the order Tutorial1Manager comes to them, then the manager on the hero (its Register shows the intro).
+		void PopulateTutorial(Map M)
+		{
+			Player.CurrentCell.RemoveActor(Player);
+			M.Cells[1, 11].AddActor(Player);
+			Tutorial1Manager Manager = new Tutorial1Manager();
+			Manager.Sheep = M.Cells[4, 11].AddActor("TutorialSheep");
+			Manager.Sheep.SetHostile(false);
+			Manager.Slime1 = M.Cells[7, 11].AddActor("TutorialSlime1");
+			Manager.Slime2 = M.Cells[9, 11].AddActor("TutorialSlime2");
+			Manager.TutorialChest = M.Cells[11, 11].AddActor("TutorialChest");
+			Manager.Slime3 = M.Cells[13, 11].AddActor("TutorialSlime3");
+			Manager.Slime4 = M.Cells[16, 11].AddActor("TutorialSlime4");
+			Manager.Slime5 = M.Cells[18, 11].AddActor("TutorialSlime5");
+			Manager.Slime1b = M.Cells[23, 11].AddActor("TutorialSlime1b");
+			Manager.Slime2b = M.Cells[26, 11].AddActor("TutorialSlime2b");
+			Manager.Slime3b = M.Cells[29, 11].AddActor("TutorialSlime3b");
+			Manager.Door = M.Cells[31, 11].AddActor("TutorialExitDoor");
+			Player.AddPart(Manager);
+			Manager.Stage = Tutorial1Stage.Start;
 		}
 
 		Cell FindStartCell(Map M)
@@ -624,15 +671,15 @@ namespace QualeVel
 			return (CurrentFloor == null) ? null : RollFrom(CurrentFloor.Features);
 		}
 
-		// Shop "random item": unlocks one not-yet-owned item of that type for the class.
+		// Shop "random item": gives one not-yet-owned item of that type (Weapon, Armor, Accessory) for the class.
 		public static string RollRandomItem(string Class, string Type)
 		{
 			List<string> Candidates = new List<string>();
-			foreach (string Item in Rules.GetItemsOfType(Type, Class))
+			foreach (ActorBlueprint Blueprint in ActorFactory.Factory.Blueprints.Values)
 			{
-				if (!Rules.HasItem(Item))
+				if (Blueprint.HasTag("Is" + Type) && ForClass(Blueprint, Class) && !Rules.HasItem(Blueprint.Name))
 				{
-					Candidates.Add(Item);
+					Candidates.Add(Blueprint.Name);
 				}
 			}
 			if (Candidates.Count == 0)
@@ -641,7 +688,15 @@ namespace QualeVel
 			}
 			string Picked = Candidates[Rules.Random(0, Candidates.Count - 1)];
 			Rules.AddItem(Picked);
+			Rules.UnlockItem(Picked);
 			return Picked;
+		}
+
+		// An item is for a class when its Class tag is missing, "*" or names the class (as Rules.GetItemsOfType reads it).
+		static bool ForClass(ActorBlueprint Blueprint, string Class)
+		{
+			string ItemClass = Blueprint.GetTag("Class", "*");
+			return ItemClass == "*" || ItemClass.Contains(Class);
 		}
 
 		public void SelectDefaultMelee()
@@ -807,7 +862,7 @@ namespace QualeVel
 
 				if (Slot == "WeaponPart" && Blueprint.HasTag("Image"))
 				{
-					Player.pPhysics.Skeleton.ImageRemap["blockhead_animation,blockhead_weapons_pitchfork"] = new SpriterAnimationBone.ImageRemapEntry(Blueprint.GetTag("Image", string.Empty));
+					Player.pPhysics.Skeleton.AddRemap("blockhead_animation,blockhead_weapons_pitchfork", Blueprint.GetTag("Image", string.Empty));
 				}
 			}
 			if (bNew)
@@ -845,6 +900,12 @@ namespace QualeVel
 			{
 				ParticleManager.AddSpliner("TownUIAtlas1,icon_coin", From, To, 0.85f + Rules.Random(1, 5) / 10f, "Coin", 1);
 			}
+			if (Quality == "AlwaysHeart")
+			{
+				// A heart flies to the hero and heals it.
+				ParticleManager.AddSpliner("AdventureUIAtlas1,Heart", From, To, 0.85f, "Ping", 1);
+				Player.GetPart<Combat>().Health += Rules.Random(3, 6);
+			}
 			if (Quality == "Monster" || Quality == "AlwaysHeart")
 			{
 				MonsterGoldCollected += Amount;
@@ -872,7 +933,7 @@ namespace QualeVel
 					Rules.AddResource("Jewel", Jewels);
 				}
 			}
-			if (Quality == "Boss" || Quality == "FirstTimeBoss" || Quality == "GoldChest" || Quality == "Chest")
+			if (Quality == "Boss" || Quality == "FirstTimeBoss" || Quality == "GoldChest" || Quality == "Chest" || Quality == "Normal")
 			{
 				string Item = RollLootItem();
 				if (!string.IsNullOrEmpty(Item))
@@ -902,7 +963,13 @@ namespace QualeVel
 			};
 			foreach (List<string> Table in Tables[Tier - 1])
 			{
-				Pool.AddRange(Table);
+				foreach (string Item in Table)
+				{
+					if (ActorFactory.Factory.Blueprints.ContainsKey(Item) && ForClass(ActorFactory.Factory.Blueprints[Item], PickClassView.SelectedClass))
+					{
+						Pool.Add(Item);
+					}
+				}
 			}
 			if (Pool.Count == 0)
 			{
@@ -998,8 +1065,36 @@ namespace QualeVel
 		{
 			if (CanAct())
 			{
+				if (LockedChest(Direction))
+				{
+					Views.SetView("BuyKeys");
+					return;
+				}
 				Player.FireEvent(new ActorEvent("CommandMove", "Direction", Direction));
 			}
+		}
+
+		// A closed golden chest opens with a key (resource "Key"), which it uses up; without one the keys view offers some.
+		bool LockedChest(string Direction)
+		{
+			Cell C = Player.CurrentCell.GetCellFromDirection(Direction);
+			if (C == null)
+			{
+				return false;
+			}
+			foreach (Actor A in C.Actors)
+			{
+				if (A.Blueprint == "GoldChest" && A.HasPart("Chest") && !A.GetPart<Chest>().Opened)
+				{
+					if (Rules.GetResource("Key", 0) > 0)
+					{
+						Rules.AddResource("Key", -1);
+						return false;
+					}
+					return true;
+				}
+			}
+			return false;
 		}
 
 		void Wait()
@@ -1296,16 +1391,15 @@ namespace QualeVel
 			}
 			Combat.KilledThisTurn = 0;
 			Combat.AlliesKilledThisTurn = 0;
-			if (Brain.Scary > 0)
-			{
-				Brain.Scary--;
-			}
-			if (Brain.Rage > 0)
-			{
-				Brain.Rage--;
-			}
 			Player.pPhysics.bActed = false;
 			Player.FireEvent("BeforeBeginTurn");
+			foreach (Actor Other in Player.CurrentCell.Actors.ToArray())
+			{
+				if (Other != Player)
+				{
+					Other.FireEvent(new ActorEvent("ActorBeginingTurnInCell", "Actor", Player));
+				}
+			}
 			Player.FireEvent("BeginTurn");
 			if (SelectedAbility != null)
 			{
@@ -1407,14 +1501,14 @@ namespace QualeVel
 			Views.OnFingerDown(fingerIndex, fingerPos);
 		}
 
-		// A tap that no control takes, on the map in the Dungeon view, becomes "Tile_x,y" for the selected ability.
+		// A tap that no control takes, on the map in the Dungeon or targeting view, becomes "Tile_x,y" for the selected ability.
 		void FingerGestures_OnTap(Vector2 TapScreenPosition)
 		{
 			if (Views.OnTap(TapScreenPosition))
 			{
 				return;
 			}
-			if (CurrentMap == null || Views.CurrentView != Views["Dungeon"])
+			if (CurrentMap == null || (Views.CurrentView != Views["Dungeon"] && Views.CurrentView != Views["TargetedAbility"]))
 			{
 				return;
 			}

@@ -62,6 +62,16 @@ namespace QualeVel.Parts
 
 				TownController.Instance.LastMenuActor = ParentObject;
 
+				// A finished job shows its collect bubble over the building: the tap collects it
+				foreach (string JobTypeID in JobController.RunningJobs.Keys)
+				{
+					if (JobController.JobIsRunningAndComplete(JobTypeID, ParentObject.ID))
+					{
+						JobController.CompleteJob(JobTypeID, ParentObject.ID);
+						return true;
+					}
+				}
+
 				List<RadialAction> Actions = GetTownRadialActions();
 				if (Actions.Count > 0)
 				{

@@ -176,7 +176,7 @@ namespace QualeVel
 
                     foreach (string B in ClassManager.Class[A].Abilities.Keys)
                     {
-                        if (string.IsNullOrEmpty(ClassManager.AbilityByID[B].Parent))
+                        if (string.IsNullOrEmpty(ClassManager.Class[A].Abilities[B].Parent))
                         {
                             Rules.SetGamestateInt(ClassManager.Class[A].Abilities[B].ID, 1);
                         }

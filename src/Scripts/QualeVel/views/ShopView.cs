@@ -896,7 +896,7 @@ namespace QualeVel
 					int Start = FoundIt;
 					FoundIt += Dir;
 
-					while (FoundIt != Start)
+					while ((FoundIt + ClassOrder.Length) % ClassOrder.Length != Start)
 					{
 						if (FoundIt < 0)
 						{

@@ -56,7 +56,7 @@ namespace QualeVel
 			}
 			if (InputManager.GetInputDown("Accept") || InputManager.GetInputDown("Wait"))
 			{
-				if (CurrentlySelected.SelectedCommand==null||CurrentlySelected.SelectedCommand==null)
+				if (CurrentlySelected==null||CurrentlySelected.SelectedCommand==null)
 					return;
 				OnCommand(CurrentlySelected.SelectedCommand.Replace("Command-","").Replace("Command{nopunch}-",""));
 			}

@@ -3,10 +3,16 @@ using UnityEngine;
 namespace QualeVel
 {
 	// Lists every cInput action with its primary and secondary key (one InputRemapControl row each) in a
-	// scrolling panel. Back returns to the settings menu.
+	// scrolling panel. Choosing a key button waits for the next key pressed (cInput.ChangeKey) and shows it on the
+	// button once taken. Back returns to the settings menu.
 	class ViewBindings : View
 	{
 		const float RowHeight = 60;
+
+		// The button waiting for a key, while cInput scans for it.
+		ViewBindingButton Remapping;
+		int RemapItem;
+		string RemapSlot;
 
 		public ViewBindings()
 		{
@@ -43,6 +49,10 @@ namespace QualeVel
 
 		public override void Update()
 		{
+			if (Remapping != null && !cInput.scanning)
+			{
+				ShowRemapped();
+			}
 			if (InputManager.GetKeyDown(KeyCode.PageDown))
 			{
 				OnWheel(-32.0f);
@@ -53,11 +63,31 @@ namespace QualeVel
 			}
 		}
 
+		void ShowRemapped()
+		{
+			Remapping.Text = ViewBindingButton.MapReadable(cInput.GetText(RemapItem, RemapSlot == "1" ? 1 : 2));
+			Remapping = null;
+		}
+
 		public override bool OnCommand(string Command)
 		{
 			if (Command == "Back")
 			{
 				Manager.SetView("System");
+				return true;
+			}
+			if (Command.StartsWith("Remap:") && Command.Split(':').Length == 3)
+			{
+				// "Remap:<slot>:<action index>"
+				if (Remapping != null)
+				{
+					ShowRemapped();
+				}
+				RemapSlot = Command.Split(':')[1];
+				RemapItem = int.Parse(Command.Split(':')[2]);
+				Remapping = this["BindingsPanel"]["Binding" + RemapItem]["C" + RemapSlot] as ViewBindingButton;
+				Remapping.Text = "press a key";
+				cInput.ChangeKey(RemapItem, RemapSlot == "1" ? 1 : 2);
 				return true;
 			}
 			return false;

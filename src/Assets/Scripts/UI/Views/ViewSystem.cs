@@ -8,10 +8,12 @@ namespace QualeVel
 	{
 		public static string Mode = "MainMenu";
 
-		static readonly string[] CompassNames = { "normal", "large", "small", "keys", "minimized", "off-screen" };
-		static readonly string[] FormFactorNames = { "auto", "small", "large" };
+		static readonly string[] CompassNames = { "medium", "large", "small", "pc layout", "no ui", "swipe" };
 
 		bool bClosing;
+
+		// Handedness and compass size are read when the dungeon's HUD is made: it is made again on resume.
+		bool bDungeonLayoutChanged;
 
 		public ViewSystem()
 		{
@@ -22,7 +24,7 @@ namespace QualeVel
 			AddControl("Background", new ViewBackground("Images/UI/bg_tile", 10, 1));
 			AddControl("Title", new ViewLabel("Settings", ViewLabelSize.Medium, ViewControlAnchor.TopCenter, new Vector3(0, -40, -1)));
 
-			string[] Settings = { "Sound", "Hand", "Gore", "Shake", "Compass", "Screen", "Controller" };
+			string[] Settings = { "Sound", "Hand", "Gore", "Shake", "Compass", "Controller" };
 			for (int i = 0; i < Settings.Length; i++)
 			{
 				AddControl(Settings[i], new ViewGenericButton(string.Empty, 300, 50, ViewControlAnchor.MidCenter, new Vector3(-170, 180 - i * 60, -5), "Command-" + Settings[i]));
@@ -52,7 +54,6 @@ namespace QualeVel
 				{ "Gore", "Credits" },
 				{ "Shake", "MainMenu" },
 				{ "Compass", "Quit" },
-				{ "Screen", null },
 				{ "Controller", null }
 			});
 			SelectDefault("Resume");
@@ -77,7 +78,6 @@ namespace QualeVel
 			(this["Gore"] as ViewGenericButton).Text = Rules.GetGamestateInt("Gore", 1) == 0 ? "gore: off" : "gore: on";
 			(this["Shake"] as ViewGenericButton).Text = Rules.GetGamestateInt("EnableShake", 1) == 0 ? "shake: off" : "shake: on";
 			(this["Compass"] as ViewGenericButton).Text = "compass: " + CompassNames[Mathf.Clamp(PlayerPrefs.GetInt("CompassSize", 0), 0, CompassNames.Length - 1)];
-			(this["Screen"] as ViewGenericButton).Text = "screen: " + FormFactorNames[Mathf.Clamp(PlayerPrefs.GetInt("FormFactor", 0), 0, FormFactorNames.Length - 1)];
 			(this["Controller"] as ViewGenericButton).Text = PlayerPrefs.GetInt("DisableController", 0) == 1 ? "controller: off" : "controller: on";
 		}
 
@@ -95,6 +95,12 @@ namespace QualeVel
 
 			if (Command == "Back" || Command == "Resume")
 			{
+				if (Mode == "Dungeon" && bDungeonLayoutChanged)
+				{
+					bDungeonLayoutChanged = false;
+					Manager["Dungeon"].Recreate();
+					AdventureController.Controller.Player.GetPart<Parts.Combat>().UpdateHearts();
+				}
 				Manager.SetView(Mode == "Dungeon" ? "Dungeon" : "Town");
 				return true;
 			}
@@ -105,6 +111,7 @@ namespace QualeVel
 			else if (Command == "Hand")
 			{
 				Rules.SetHandedness(Rules.GetHandedness() == "Left" ? "Right" : "Left");
+				bDungeonLayoutChanged = true;
 			}
 			else if (Command == "Gore")
 			{
@@ -117,10 +124,7 @@ namespace QualeVel
 			else if (Command == "Compass")
 			{
 				PlayerPrefs.SetInt("CompassSize", (PlayerPrefs.GetInt("CompassSize", 0) + 1) % CompassNames.Length);
-			}
-			else if (Command == "Screen")
-			{
-				PlayerPrefs.SetInt("FormFactor", (PlayerPrefs.GetInt("FormFactor", 0) + 1) % FormFactorNames.Length);
+				bDungeonLayoutChanged = true;
 			}
 			else if (Command == "Controller")
 			{

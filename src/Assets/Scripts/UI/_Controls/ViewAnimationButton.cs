@@ -25,7 +25,7 @@ namespace QualeVel
 
             Anchor = _Anchor;
             
-            AddElement("ButtonFace", Bone.GetShell(true, Width, Height, new Vector3(0, 0, 0), Command));
+            AddElement("ButtonFace", Bone.GetShell(true, Width, Height, new Vector3(0, 0, 0), Command), true);
             Elements["ButtonFace"].name = Command;
             Elements["ButtonFace"].GetComponent<AnimationBoneShell>().DoUpdate = false;
             

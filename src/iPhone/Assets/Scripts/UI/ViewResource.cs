@@ -25,6 +25,7 @@ namespace QualeVel {
 			Text.GetComponent<exSpriteFont>().anchor = exPlane.Anchor.MidLeft;
 			Text.AddComponent<ViewResourceUpdater>().ResourceString = _Resource;
 			Text.GetComponent<ViewResourceUpdater>().ResourceAmount = _Amount;
+			Text.GetComponent<ViewResourceUpdater>().GenericControl = _Amount != -999;
 			Text.GetComponent<ViewResourceUpdater>().DoUpdate();
 			Width = 100*Scale;
 			Height = 64 * Scale;
