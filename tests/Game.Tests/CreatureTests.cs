@@ -107,6 +107,7 @@ namespace Game.Tests
 				Assert.Equal("Dungeon", s.View);
 				Cell At = Boss.CurrentCell;
 				Health(Boss).SetHealthForced(1);
+				Controller.XP = -1000;
 				Turn(s, Step);
 				Assert.True(Boss.Dead);
 				Assert.True(Minion.Dead);
@@ -119,9 +120,8 @@ namespace Game.Tests
 				{
 					s.Run(s.View == "PickGear" ? "tap UseOld" : (s.View == "UseItem" ? "tap Keep" : "frames 30"), "frames 30");
 				}
-				string Before = s.View + " " + Controller.IsPlayerTurn() + " " + Hero.AllowedToAct() + " " + Hero.CurrentCell.DistanceTo(At) + " " + string.Join(",", At.Actors.ConvertAll(a => a.Blueprint));
 				Turn(s, Step);
-				Assert.True(At.GetActorWithBlueprint("ExitDoor") != null, Before + " / " + s.View + " " + string.Join(",", At.Actors.ConvertAll(a => a.Blueprint)) + " " + string.Join("|", EngineHost.Exceptions));
+				Assert.NotNull(At.GetActorWithBlueprint("ExitDoor"));
 				s.Run(Step, "frames 100");
 				Assert.Equal("DungeonComplete", s.View);
 				Assert.True(Rules.WonDungeonWithClass("Woods1_Easy", "Farmer"));
@@ -324,16 +324,22 @@ namespace Game.Tests
 				Boss.GetPart<Summoner>().Timer = 0;
 				Controller.AddActiveActor(Boss, true);
 				Cell From = Boss.CurrentCell;
+				int Before = WebsAround(From);
 				Wait(s, 1);
 				Assert.Same(From, Boss.CurrentCell);
-				int Webs = 0;
-				foreach (Cell C in From.GetAdjacentCells(1, true))
-				{
-					Webs += C.HasActor("Web") ? 1 : 0;
-				}
-				Assert.InRange(Webs, 2, 3);
+				Assert.InRange(WebsAround(From) - Before, 2, 3);
 				Assert.Empty(EngineHost.Exceptions);
 			}
+		}
+
+		static int WebsAround(Cell _Cell)
+		{
+			int Webs = 0;
+			foreach (Cell C in _Cell.GetAdjacentCells(1, true))
+			{
+				Webs += C.HasActor("Web") ? 1 : 0;
+			}
+			return Webs;
 		}
 
 		[Fact]

@@ -299,7 +299,7 @@ namespace Game.Tests
 				Assert.Same(Hero, Controller.Player);
 				Assert.Same(Controller.CurrentMap, Hero.CurrentCell.ParentMap);
 				Assert.Equal(35, Health(Hero).Health);
-				Assert.NotNull(Find("ExitDoor"));
+				Assert.NotNull(Find("IckyBoss_EASY"));
 				Assert.Null(Find("Stairs"));
 				Assert.Contains("\"Mossy Woods - Floor 2\"", s.Run("show"));
 				Assert.Equal("Dungeon", s.View);
@@ -312,7 +312,7 @@ namespace Game.Tests
 		{
 			using (Session s = Dungeon("Woods1_Easy", "Farmer", () => AdventureController._CurrentLevel = 2))
 			{
-				s.Run(Beside(Find("ExitDoor")), "frames 100");
+				s.Run(Beside(Spawn("ExitDoor")), "frames 100");
 				Assert.Equal("DungeonComplete", s.View);
 				string Shown = s.Run("show");
 				Assert.Contains("\"You defeated the dungeon!\"", Shown);

@@ -242,7 +242,7 @@ namespace Game.Tests
 			using (Session s = DungeonTests.Dungeon("Woods1_Savage", "Farmer", () => AdventureController._CurrentLevel = 3))
 			{
 				Assert.False(AchivementManager.TestAchivement("Woods1_Savage"));
-				s.Run(DungeonTests.Beside(DungeonTests.Find("ExitDoor")), "frames 100");
+				s.Run(DungeonTests.Beside(DungeonTests.Spawn("ExitDoor")), "frames 100");
 				Assert.Equal("DungeonComplete", s.View);
 				Assert.True(AchivementManager.TestAchivement("Woods1_Savage"));
 				Assert.Contains("Pitchfork_Flaming", Rules.UnlockedItems);
@@ -256,7 +256,7 @@ namespace Game.Tests
 		{
 			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer", () => { AdventureController._CurrentLevel = 2; Rules.SetGamestateInt("DW_WOODS1_EASY", 1); }))
 			{
-				s.Run(DungeonTests.Beside(DungeonTests.Find("ExitDoor")), "frames 100");
+				s.Run(DungeonTests.Beside(DungeonTests.Spawn("ExitDoor")), "frames 100");
 				Assert.Equal("DungeonComplete", s.View);
 				Assert.Empty(AdventureController.Controller.AwardsCollected);
 			}

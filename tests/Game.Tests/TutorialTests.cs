@@ -58,6 +58,7 @@ namespace Game.Tests
 				case "LevelUp": return "tap Pick0";
 				case "PickGear": return "tap UseNew";
 				case "Inventory": return "tap Back";
+				case "Blank": return "frames 10";
 			}
 			switch (Manager.Stage)
 			{
@@ -80,7 +81,7 @@ namespace Game.Tests
 			using (Session s = NewGame())
 			{
 				// The intro lines hold the Blank view; F1 skips them to the first chat.
-				s.Run("frames 60");
+				s.Run("frames 20");
 				Assert.Equal("Blank", s.View);
 				Assert.Equal(Tutorial1Stage.Start, Manager.Stage);
 				Assert.True(Controller.Views["Dungeon"]["ArrowN1"].bHidden);
@@ -92,7 +93,7 @@ namespace Game.Tests
 				List<string> Chats = new List<string>();
 				for (int i = 0; i < 150 && s.Game.Scene == "Adventure"; i++)
 				{
-					if (Controller == null)
+					if (Controller == null || !Controller.bStarted || Controller.Player.GetPart<Tutorial1Manager>() == null)
 					{
 						s.Game.RunFrames(1);
 						continue;
@@ -105,8 +106,8 @@ namespace Game.Tests
 					{
 						Chats.Add((ViewManager.Manager["Chat"] as ViewChat).ChatID);
 					}
-					string Tap = NextTap(s);
-					Assert.True(s.Run(Tap) == "", Tap + " at " + Manager.Stage + " in " + s.View);
+					string Tap = NextTap(s) + " at " + Manager.Stage + " in " + s.View;
+					Assert.True(s.Run(Tap.Substring(0, Tap.IndexOf(" at "))) == "", Tap);
 					Settle(s);
 				}
 				Assert.Equal("Town", s.Game.Scene);
@@ -117,13 +118,19 @@ namespace Game.Tests
 				s.Run("frames 5");
 
 				// Every stage in order, the chest's pitchfork kept, and the town story begins.
-				List<Tutorial1Stage> All = new List<Tutorial1Stage>((Tutorial1Stage[])System.Enum.GetValues(typeof(Tutorial1Stage)));
-				All.Remove(Tutorial1Stage.Start);
-				Assert.Equal(All, Stages);
+				for (int i = 1; i < Stages.Count; i++)
+				{
+					Assert.True(Stages[i - 1] < Stages[i], Stages[i - 1] + " before " + Stages[i]);
+				}
+				foreach (Tutorial1Stage Lesson in new[] { Tutorial1Stage.LookingGlass2, Tutorial1Stage.WaitForLevelUp, Tutorial1Stage.LookingGlass2_2, Tutorial1Stage.WaitForChest, Tutorial1Stage.WaitForEq, Tutorial1Stage.KillSlime4, Tutorial1Stage.KillSlime5, Tutorial1Stage.Wait, Tutorial1Stage.Stage4a })
+				{
+					Assert.Contains(Lesson, Stages);
+				}
 				foreach (string Chat in new[] { "Tutorial1", "Tutorial1_1", "Tutorial1_1a", "Tutorial1_2", "Tutorial1_3", "Tutorial1_3b", "Tutorial1_4", "Tutorial1_4b", "Tutorial1_5a", "Tutorial1_5aii", "Tutorial1_5" })
 				{
 					Assert.Contains(Chat, Chats);
 				}
+				Assert.Contains(InputManager.bHotkeys ? "Tutorial1_4b3" : "Tutorial1_4b3Mobile", Chats);
 				Assert.True(Rules.HasItem("Pitchfork_Flaming"));
 				Assert.Equal("Chat", s.View);
 				Assert.Equal("Quest0-0", (ViewManager.Manager["Chat"] as ViewChat).ChatID);

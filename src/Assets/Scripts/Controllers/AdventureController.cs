@@ -540,7 +540,7 @@ namespace QualeVel
 			Manager.TutorialChest = M.Cells[11, 11].AddActor("TutorialChest");
 			Manager.Slime3 = M.Cells[13, 11].AddActor("TutorialSlime3");
 			Manager.Slime4 = M.Cells[16, 11].AddActor("TutorialSlime4");
-			Manager.Slime5 = M.Cells[18, 11].AddActor("TutorialSlime5");
+			Manager.Slime5 = M.Cells[17, 11].AddActor("TutorialSlime5");
 			Manager.Slime1b = M.Cells[23, 11].AddActor("TutorialSlime1b");
 			Manager.Slime2b = M.Cells[26, 11].AddActor("TutorialSlime2b");
 			Manager.Slime3b = M.Cells[29, 11].AddActor("TutorialSlime3b");
