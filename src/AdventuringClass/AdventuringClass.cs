@@ -33,6 +33,7 @@ namespace QualeVel
 					{
 						continue;
 					}
+					Ability = ChosenUpgrade(_Class, Ability);
 					BaseAdventuringAbility Created = CreateAbility(Ability.Class);
 					if (Created == null)
 					{
@@ -57,6 +58,20 @@ namespace QualeVel
 				_Abilites.Add(Ultimate);
 			}
 			FinalizeAbilities();
+		}
+
+		// A level 5+ choice made in town (<Class>_Sel_<Level>) takes its Parent's slot.
+		static AbilityInfo ChosenUpgrade(string _Class, AbilityInfo Ability)
+		{
+			for (int Level = 5; Level <= ClassManager.GetClassLevel(_Class); Level++)
+			{
+				AbilityInfo Pick = ClassManager.GetAbilityInfo(_Class, Level, ClassManager.GetSelectedAbility(_Class, Level));
+				if (Pick != null && Pick.Parent == Ability.ID && !string.IsNullOrEmpty(Pick.Class))
+				{
+					Ability = Pick;
+				}
+			}
+			return Ability;
 		}
 
 		static BaseAdventuringAbility CreateAbility(string TypeName)

@@ -290,6 +290,33 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ALevelFiveChoiceTakesItsParentsSlotAndPokesOnABump()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer", () =>
+			{
+				ClassManager.SetClassLevel("Farmer", 5);
+				ClassManager.SetSelectedAbility("Farmer", 5, "A");
+			}))
+			{
+				Assert.IsType<ClassFarmerAbilityPoke>(Controller.PlayerClass._Abilites[1]);
+				Assert.False(Controller.PlayerClass.AbilitiesByCommand.ContainsKey("FarmerHook"));
+				Ability("PitchforkPoke").Level = 1;
+				ViewManager.Manager.GetView<ViewDungeon>().UpdateAbilityControls();
+				Controller.Stamina = 5;
+				string Way = Room(1);
+				Actor Frog = Put("Frog_EASY", Way);
+				Cell Start = Hero.CurrentCell;
+				s.Run("frames 2", "tap Ability_PitchforkPoke");
+				Assert.True(Ability("PitchforkPoke").IsSelected);
+				s.Run("tap CommandMove" + Way, "frames 80");
+				Assert.Same(Start, Hero.CurrentCell);
+				Assert.True(Health(Frog) < 6);
+				Assert.Equal(4, Controller.Stamina);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void AnEffectShowsItsIconCountsDownEachTurnAndExpires()
 		{
 			using (Session s = Ready("Thief"))

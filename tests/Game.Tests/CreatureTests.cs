@@ -427,18 +427,7 @@ namespace Game.Tests
 		{
 			using (Session s = DungeonTests.Dungeon("Woods2_Easy", "Farmer"))
 			{
-				Actor Goat = null;
-				foreach (string D in Cell.DirectionListOrdinalOnly)
-				{
-					Cell C = Hero.CurrentCell.GetCellFromDirection(D);
-					Cell C2 = C.GetCellFromDirection(D);
-					Cell C3 = C2.GetCellFromDirection(D);
-					if (C.IsReallyEmpty() && C2.IsReallyEmpty() && C3.IsReallyEmpty())
-					{
-						Goat = C3.AddActor("FlamingGoatfolk_EASY");
-						break;
-					}
-				}
+				Actor Goat = InLine("FlamingGoatfolk_EASY");
 				Controller.AddActiveActor(Goat, true);
 				Wait(s, 1);
 				Assert.True(Goat.GetPart<Brain>().bTriggered);
@@ -449,12 +438,13 @@ namespace Game.Tests
 				Assert.True(Health(Hero).Health < 40);
 				Assert.NotSame(HeroCell, Hero.CurrentCell);
 				Assert.NotSame(Landing, Goat.CurrentCell);
+				Assert.True(Goat.GetPart<Brain>().ChargeDelay > 0);
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}
 
 		[Fact]
-		public void TheGoatressOpensGoatDoorsThatLetGoatfolkThroughAndThenClose()
+		public void TheGoatressOpensGoatDoorsThatLetGoatfolkThroughAndThenLeaveTheFloor()
 		{
 			using (Session s = DungeonTests.Dungeon("Woods2_Easy", "Farmer"))
 			{
@@ -469,13 +459,9 @@ namespace Game.Tests
 				Part.MaxSpawns = 1;
 				Part.Delay = 1;
 				Cell DoorCell = Door.CurrentCell;
+				int Before = Creatures();
 				Wait(s, 1);
-				int Goatfolk = 0;
-				foreach (Cell C in DoorCell.GetAdjacentCells(1))
-				{
-					Goatfolk += (C.CombatObject != null && C.CombatObject != Goatress && C.CombatObject != Hero) ? 1 : 0;
-				}
-				Assert.Equal(1, Goatfolk);
+				Assert.Equal(Before + 1, Creatures());
 				Assert.Null(Door.CurrentCell);
 				Assert.Empty(EngineHost.Exceptions);
 			}
@@ -496,6 +482,163 @@ namespace Game.Tests
 				Assert.Equal(1, Rules.GetGamestateInt("HakkiBlogheadSeen", 0));
 				Actor Again = Controller.Place("BizarroCloghead", 1, null);
 				Assert.True(Again.bDestroyed);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+		static string Anim(Actor _Actor)
+		{
+			SpriterAnimationBone B = _Actor.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone;
+			return B == null ? "null" : B.Animation.ID;
+		}
+
+		static int Creatures()
+		{
+			int Count = 0;
+			foreach (Cell C in Controller.CurrentMap.AllCells)
+			{
+				Count += C.CombatObject != null ? 1 : 0;
+			}
+			return Count;
+		}
+
+		// Puts a new _Blueprint three cells from the hero down a free straight line.
+		static Actor InLine(string _Blueprint)
+		{
+			foreach (string D in Cell.DirectionListOrdinalOnly)
+			{
+				Cell C = Hero.CurrentCell.GetCellFromDirection(D);
+				Cell C2 = C.GetCellFromDirection(D);
+				Cell C3 = C2.GetCellFromDirection(D);
+				if (C.IsReallyEmpty() && C2.IsReallyEmpty() && C3.IsReallyEmpty())
+				{
+					return C3.AddActor(_Blueprint);
+				}
+			}
+			throw new InvalidOperationException("No free line from the hero");
+		}
+
+		[Fact]
+		public void AGoatDoorIsShownOpenOnceSeenAndASeenDoorClosesBeforeItGoes()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods2_Easy", "Farmer"))
+			{
+				Actor Door = DungeonTests.Spawn("GoatDoor");
+				Door.Visible = false;
+				s.Run("frames 5");
+				Assert.Equal("dungeon exit/door_idle", Anim(Door));
+				Door.Visible = true;
+				s.Run("frames 1");
+				Assert.Equal("dungeon exit/door_open", Anim(Door));
+				s.Run("frames 5");
+				Assert.Equal("dungeon exit/door_idle", Anim(Door));
+				GoatDoor Part = Door.GetPart<GoatDoor>();
+				Part.MaxSpawns = 1;
+				Part.Delay = 1;
+				if (!Controller.ActiveActors.Contains(Door))
+				{
+					Controller.AddActiveActor(Door, true);
+				}
+				Wait(s, 1);
+				Assert.Null(Door.CurrentCell);
+				Assert.Equal("dungeon exit/door_close", Anim(Door));
+				Assert.False(Door.bDestroyed);
+				s.Run("frames 120");
+				Assert.True(Door.bDestroyed);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void MeltingHeartsFollowAHurtCreatureUntilTheyHaveMelted()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer"))
+			{
+				Actor Frog = DungeonTests.Spawn("Frog_EASY", 2);
+				List<Actor> Old = Followers();
+				Health(Frog).Health -= 1;
+				List<Actor> Hearts = Followers();
+				Hearts.RemoveAll(A => Old.Contains(A));
+				Assert.Equal(2, Hearts.Count);
+				s.Run("frames 1");
+				Assert.Equal("heart_animation/heart_melting", Anim(Hearts[0]));
+				Vector3 Offset = Hearts[0].WorldPosition - Frog.WorldPosition;
+				Frog.WorldPosition += new Vector3(64, 0, 0);
+				s.Run("frames 1");
+				Assert.Equal(Frog.WorldPosition + Offset, Hearts[0].WorldPosition);
+				s.Run("frames 120");
+				Assert.True(Hearts[0].bDestroyed && Hearts[1].bDestroyed);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		static List<Actor> Followers()
+		{
+			List<Actor> Result = new List<Actor>();
+			foreach (GameObject Go in EngineHost.Objects)
+			{
+				ActorUpdateHook Hook = Go.GetComponent<ActorUpdateHook>();
+				if (Hook != null && Hook.Parent != null && !Hook.Parent.bDestroyed && Hook.Parent.HasPart("Follow"))
+				{
+					Result.Add(Hook.Parent);
+				}
+			}
+			return Result;
+		}
+
+		[Fact]
+		public void AChargerWindsUpForATurnRestsForItsCooldownAndOnSavageChargesAtOnce()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods2_Easy", "Farmer"))
+			{
+				Actor Goat = InLine("FlamingGoatfolk_EASY");
+				Brain Mind = Goat.GetPart<Brain>();
+				Assert.True(Mind.CheckCharge());
+				Assert.True(Goat.pPhysics.bActed);
+				Mind.bTriggered = false;
+				Mind.ChargeDelay = Mind.ChargeCooldown;
+				for (int i = 0; i < Mind.ChargeCooldown; i++)
+				{
+					Assert.False(Mind.CheckCharge());
+				}
+				Goat.pPhysics.bActed = false;
+				AdventureController.CurrentDifficulty = AdventureController.DungeonDifficulty.Savage;
+				try
+				{
+					Assert.True(Mind.CheckCharge());
+					Assert.False(Goat.pPhysics.bActed);
+				}
+				finally
+				{
+					AdventureController.CurrentDifficulty = AdventureController.DungeonDifficulty.Easy;
+				}
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void AFrogBrainAwayFromItsPreyRoamsNowAndThenAndAlwaysEndsItsTurn()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer"))
+			{
+				Actor Frog = Near("Frog_EASY");
+				Frog.GetPart<Brain>().Behavior = "Frog";
+				Cell Start = Frog.CurrentCell;
+				int Moves = 0;
+				for (int i = 0; i < 24; i++)
+				{
+					Frog.pPhysics.bActed = false;
+					Frog.FireEvent(new ActorEvent("AITakeAction"));
+					Assert.True(Frog.pPhysics.bActed);
+					if (Frog.CurrentCell != Start)
+					{
+						Moves++;
+						Assert.Equal(1, Frog.CurrentCell.DistanceTo(Start));
+						Frog.CurrentCell.RemoveActor(Frog);
+						Start.AddActor(Frog);
+					}
+				}
+				Assert.InRange(Moves, 1, 12);
+				Assert.Equal(40, Health(Hero).Health);
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}

@@ -252,6 +252,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AWinsJewelAwardPaysItsJewels()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer", () => AdventureController._CurrentLevel = 2))
+			{
+				int Jewels = Rules.GetResource("Jewel", 0);
+				s.Run(DungeonTests.Beside(DungeonTests.Spawn("ExitDoor")), "frames 100");
+				Assert.Equal("DungeonComplete", s.View);
+				Assert.Contains("J", AdventureController.Controller.AwardsCollected);
+				Assert.InRange(AdventureController.Controller.JewelsCollected, 1, 3);
+				Assert.Equal(Jewels + AdventureController.Controller.JewelsCollected, Rules.GetResource("Jewel", 0));
+				Assert.Contains("\"Pine cones\"", s.Run("show"));
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void AnAchievementAlreadyEarnedGivesNoAwardAgain()
 		{
 			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer", () => { AdventureController._CurrentLevel = 2; Rules.SetGamestateInt("DW_WOODS1_EASY", 1); }))

@@ -12,14 +12,22 @@ namespace QualeVel
 		public string Test;
 		public string Awards = string.Empty;
 
+		// "J" pays the won dungeon's WinJewel roll (the amount AchivementControl shows), counted in the result's jewel tile.
 		public void AddAwardsToCompleteDisplay()
 		{
-			if (AdventureController.Controller == null)
-				return;
 			foreach (string Award in Awards.Split(';'))
 			{
-				if (!string.IsNullOrEmpty(Award))
-					AdventureController.Controller.AwardsCollected.Add(Award);
+				int Jewels = Award == "J" ? DungeonFactory.Factory.Dungeons[Test.Split(':')[1].Split(',')[0]].WinJewel.Roll() : 0;
+				if (Jewels > 0)
+					Rules.AddResource("Jewel", Jewels);
+				if (AdventureController.Controller == null || string.IsNullOrEmpty(Award))
+					continue;
+				AdventureController.Controller.AwardsCollected.Add(Award);
+				if (Jewels > 0)
+				{
+					AdventureController.Controller.JewelsCollected += Jewels;
+					AdventureController.Controller.JewelEntries.Add(new AdventureController.CollectionEntry("Jewel", Jewels));
+				}
 			}
 		}
 	}
