@@ -173,7 +173,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData("Woods3_Easy", "CouncilMoot1", "MushroomElder3")]
 		[InlineData("Ice1_Easy", "OldCapUkku", "FrozenSurma")]
-		public void TheStorySequenceUnmasksSproggiAndWakesTheTreeBoss(string _Dungeon, string _FirstChat, string _Disguise)
+		public void TheStorySequenceUnmasksSproggiAndWakesTheTreeBossWhoseDefeatOpensTheWayOut(string _Dungeon, string _FirstChat, string _Disguise)
 		{
 			using (Session s = BossFloor(_Dungeon))
 			{
@@ -197,6 +197,18 @@ namespace Game.Tests
 				Actor Tree = DungeonTests.Find("TreeBoss_" + Rules.GetDifficulty().ToUpper());
 				Assert.NotNull(Tree);
 				Assert.True(Tree.IsBoss());
+				string Step = Meet(s, Tree);
+				Cell At = Tree.CurrentCell;
+				Health(Tree).SetHealthForced(1);
+				Controller.XP = -1000;
+				Turn(s, Step);
+				Assert.True(Tree.Dead);
+				Assert.NotNull(At.GetActorWithBlueprint("GoldBossChest"));
+				Turn(s, Step);
+				Assert.NotNull(At.GetActorWithBlueprint("ExitDoor"));
+				s.Run(Step, "frames 100");
+				Assert.Equal("DungeonComplete", s.View);
+				Assert.True(Rules.WonDungeonWithClass(_Dungeon, "Farmer"));
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}
