@@ -162,13 +162,13 @@ namespace Game.Tests
 				Assert.True(Farm.pPhysics.Skeleton.HasNamedBone("UpgradeOverlay1"));
 				Assert.False(Farm.pPhysics.Skeleton.HasNamedBone("UpgradeOverlay2"));
 
-				// The cottage's menu offers Delete; the farm's menu again offers Downgrade
-				Actor Cottage = Map.BuildingsByID["C1"];
-				s.Run(On(s, Cottage));
-				Assert.Contains("TapCommand-Command:DeleteBuilding=C1", s.Run("show"));
+				// A second tap on the farm reopens its menu, now with Downgrade; the cottage's menu offers Delete
 				s.Run(On(s, Farm), "tap Command:DowngradeBuilding=F1");
 				Assert.Equal(1, Rules.GetGamestateInt("Level_Farm", 1));
 				Assert.False(Farm.pPhysics.Skeleton.HasNamedBone("UpgradeOverlay1"));
+				Actor Cottage = Map.BuildingsByID["C1"];
+				s.Run(On(s, Cottage));
+				Assert.Contains("TapCommand-Command:DeleteBuilding=C1", s.Run("show"));
 
 				s.Run(On(s, Cottage), "tap Command:MoveBuilding=C1");
 				Assert.Equal("PlaceBuilding", s.View);
@@ -185,26 +185,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void StartOnAPlotBuildsItsBuilding()
+		public void BuildOnAPlotPaysItsCostAndBuildsItsBuilding()
 		{
-			using (Session s = Town(() => Rules.SetResource("Gold", 600)))
+			using (Session s = Town(() => Rules.SetResource("Gold", 1000)))
 			{
 				s.Run("tap Town");
 				s.Run(On(s, Map.BuildingsByID["P1"]));
-				Assert.Equal("BuildingInfo", s.View);
+				Assert.Equal("PlotDialog", s.View);
 				string Shown = s.Run("show");
-				Assert.Contains("\"Forge\"", Shown);
+				Assert.Contains("\"Build a Forge\"", Shown);
 				Assert.Contains("\"Warriors train at the forge.\"", Shown);
-				Assert.Contains("\"Build\"", Shown);
-				Assert.Equal("forge", ViewManager.Manager["BuildingInfo"]["DialogBackground"]["BuildingBackground"]["Building"].Elements["ButtonFace"].GetComponent<SpriteInfo>().Sprite);
+				Assert.Contains("\"500\"", Shown);
+				Assert.Equal("forge", ViewManager.Manager["PlotDialog"]["DialogBackground"]["BuildingBackground"]["Building"].Elements["ButtonFace"].GetComponent<SpriteInfo>().Sprite);
 
 				s.Run("tap Start", "frames 1");
 				Assert.Equal("Town", s.View);
+				Assert.Equal(500, Rules.GetResource("Gold"));
 				Assert.Null(TownController.Instance.FindBuilding("BuildForge"));
 				Actor Forge = Only("Forge");
 				Assert.Equal("5,16", At(Forge));
 				Assert.Same(Forge, Map.GetCell(5, 16).Building);
-				Assert.False(Rules.BuildingBeingBuilt(Forge.ID));
 				Assert.Equal(1, Rules.GetGamestateInt("Count_Forge", 0));
 				Assert.Equal(1, Rules.GetGamestateInt("U_Class_Warrior", 0));
 				Assert.Empty(EngineHost.Exceptions);
@@ -212,7 +212,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void StartWithoutTheGoldIsRefusedAndInfoOfABuiltBuildingHasNoBuildButton()
+		public void BuildWithoutTheGoldIsRefused()
 		{
 			using (Session s = Town(() => Rules.SetResource("Gold", 100)))
 			{
@@ -221,13 +221,7 @@ namespace Game.Tests
 				Assert.Contains("You don't have enough gold.", s.Run("show"));
 				Assert.NotNull(TownController.Instance.FindBuilding("BuildForge"));
 				Assert.Null(TownController.Instance.FindBuilding("Forge"));
-
-				s.Run("tapat 500 500");
-				Assert.Equal("BuildingInfo", s.View);
-				s.Run("tap Back");
-				s.Run(On(s, Map.BuildingsByID["F1"]), "tap Command:Info");
-				Assert.Equal("BuildingInfo", s.View);
-				Assert.DoesNotContain("\"Build\"", s.Run("show"));
+				Assert.Equal(100, Rules.GetResource("Gold"));
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}

@@ -193,14 +193,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TappingAPlotOpensBuildingInfoForItsBuilding()
+		public void TappingAPlotOpensThePlotDialogForItsBuilding()
 		{
 			using (Session s = Session.Town(QuietTown))
 			{
 				s.Run("tap Town");
 				TapActor(s, TownController.Instance.FindBuilding("BuildInn"));
-				Assert.Equal("BuildingInfo", s.View);
-				Assert.Equal("Inn", (ViewManager.Manager["BuildingInfo"] as BuildingInfoView).Building);
+				Assert.Equal("PlotDialog", s.View);
+				Assert.Equal("Inn", (ViewManager.Manager["PlotDialog"] as PlotDialogView).Building);
 				Assert.False(PieMenuManager.Instance.ShowingMenu());
 				Assert.Empty(EngineHost.Exceptions);
 			}

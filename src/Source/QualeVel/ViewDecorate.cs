@@ -748,7 +748,7 @@ namespace QualeVel
 				return;
 			}
 
-			if (CurrentMenu == Building)
+			if (CurrentMenu == Building && PieMenuManager.Instance.ShowingMenu())
 				return;
 
 			CurrentMenu = Building;

@@ -965,6 +965,7 @@ public class TownController : MonoBehaviour
 		Views.AddView("FadeToBlack", 19, new ViewFadeToBlack()); 
 		
 		Views.AddView("BuildingInfo", 29, new BuildingInfoView());
+		Views.AddView("PlotDialog", 28, new PlotDialogView());
 		
 		Views.AddView("JobDialog", 23, new JobDialogView());
 		Views.AddView("ClassDetails", 25, new ClassDetailsView());

@@ -28,10 +28,10 @@ namespace QualeVel.Parts
 		{
 			if (E.ID == "OnClickBuilding")
 			{
-				BuildingInfoView Info = ViewManager.Manager["BuildingInfo"] as BuildingInfoView;
+				PlotDialogView Info = ViewManager.Manager["PlotDialog"] as PlotDialogView;
 				Info.Plot = this;
 				Info.Building = Building;
-				ViewManager.Manager.SetView("BuildingInfo");
+				ViewManager.Manager.SetView("PlotDialog");
 				return false;
 			}
 			return true;

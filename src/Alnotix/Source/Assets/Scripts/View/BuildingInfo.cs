@@ -31,7 +31,6 @@ namespace QualeVel
 			this.Controls["DialogBackground"].AddChild("BackButton", new ButtonControl("TownUIAtlas1,placement_button_bg", ViewControlAnchor.TopRight, new Vector3(-15f, -15f, -2f), "Command-Back", 1f));
 			this.Controls["DialogBackground"]["BackButton"].AddChild("NoTick", new ViewImage("TownUIAtlas1,cross", exPlane.Anchor.MidCenter, ViewControlAnchor.MidCenter, new Vector3(0f, 0f, -1f), false, 1f));
 			this.Controls["DialogBackground"]["BackButton"]["NoTick"].Elements["ButtonFace"].name = "Command-Back";
-			this.Controls["DialogBackground"].AddChild("StartButton", new ViewGenericButton("Build", 256, 90, ViewControlAnchor.BotCenter, new Vector3(0f, 15f, -2f), "Command-Start"));
 			
 			this.Controls["DialogBackground"].AddChild("BuildingBackground", new ViewImage("TownUIAtlas1,deco_bg", exPlane.Anchor.MidCenter, ViewControlAnchor.TopLeft, new Vector3(40f, -40f, -2f), false, 1f));
 			this.Controls["DialogBackground"]["BuildingBackground"].AddChild("Building", new ViewImage("BaseAtlas1,Blank", exPlane.Anchor.MidCenter, ViewControlAnchor.MidCenter, new Vector3(0f, 0f, -1f), false, 1f));
@@ -80,7 +79,6 @@ namespace QualeVel
 			(this.Controls["DialogBackground"]["JobText2"] as ViewLabel).Text = string.Empty;
 			(this.Controls["DialogBackground"]["JobText3"] as ViewLabel).Text = string.Empty;
 			(this.Controls["DialogBackground"]["JobText4"] as ViewLabel).Text = Description;
-			this.Controls["DialogBackground"]["StartButton"].bHidden = Plot == null;
 
 			//Fetch and Populate the Building's Graphic
 			SpriteManager.Instance.SetSprite(((ViewImage)((this.Controls["DialogBackground"]["BuildingBackground"])["Building"])).Elements["ButtonFace"], ActorFactory.Factory.Blueprints[Building].Tags["Image_Default"]);
@@ -142,7 +140,6 @@ namespace QualeVel
 			
 			if (Command == "Back")
 			{
-				Plot = null;
 				Manager.SetView("Town");
 				return true;
 			}
