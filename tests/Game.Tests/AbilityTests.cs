@@ -89,7 +89,7 @@ namespace Game.Tests
 		}
 
 		// The tap on the screen over _Cell.
-		static string TapAt(Cell _Cell)
+		public static string TapAt(Cell _Cell)
 		{
 			Vector3 At = GameObject.Find("Main Camera").GetComponent<Camera>().WorldToScreenPoint(_Cell.Center + new Vector3(0, 24, 0));
 			return "tapat " + (int)At.x + " " + (int)At.y;
@@ -330,6 +330,55 @@ namespace Game.Tests
 				s.Run("tap CommandWait", "frames 5");
 				Assert.False(Hero.HasEffect("Hidden"));
 				Assert.False(ViewManager.Manager["Dungeon"].HasChild("Effect1"));
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		// Runs _Commands, then frames until the creatures have had their turn and the hero may act again.
+		static void Turn(Session _Session, params string[] _Commands)
+		{
+			_Session.Run(_Commands);
+			_Session.Run("frames 2");
+			for (int i = 0; i < 600 && !(Controller.IsPlayerTurn() && !Hero.pPhysics.bActed); i++)
+			{
+				_Session.Game.Frame();
+			}
+		}
+
+		// Summon Yeti holds a frog still for the 2 turns that its text gives.
+		[Fact]
+		public void SummonYetiFreezesAFrogForTwoTurns()
+		{
+			using (Session s = Ready("Wizard"))
+			{
+				Actor Frog = Put("Frog_EASY", Room(2), 2);
+				Cell Start = Frog.CurrentCell;
+				Turn(s, "tap Ability_SummonYeti");
+				Turn(s, "tap CommandWait");
+				Assert.Same(Start, Frog.CurrentCell);
+				Assert.True(Frog.HasEffect("Frozen"));
+				Turn(s, "tap CommandWait");
+				Assert.False(Frog.HasEffect("Frozen"));
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		// Enthrall turns a frog to the hero's side for the 5 turns that its text gives.
+		[Fact]
+		public void EnthrallKeepsAFrogFriendlyForFiveTurns()
+		{
+			using (Session s = Ready("Vampire"))
+			{
+				string Way = Room(2);
+				Actor Frog = Put("Frog_EASY", Way, 2);
+				Turn(s, "tap Ability_Enthrall", "frames 1", "tap CommandMove" + Way);
+				for (int i = 0; i < 4; i++)
+				{
+					Turn(s, "tap CommandWait");
+				}
+				Assert.False(Frog.IsHostile());
+				Turn(s, "tap CommandWait");
+				Assert.True(Frog.IsHostile());
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}

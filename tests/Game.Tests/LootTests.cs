@@ -448,7 +448,8 @@ namespace Game.Tests
 			{
 				Actor Chest = DungeonTests.Spawn("GoldChest");
 				string Bump = DungeonTests.Beside(Chest);
-				s.Run(Bump, "frames 2");
+				s.Run("frames 60");
+				s.Run(AbilityTests.TapAt(Chest.CurrentCell), "frames 2");
 				Assert.Equal("BuyKeys", s.View);
 				Assert.Contains("\"You don't have any keys!\"", s.Run("show"));
 				s.Run("tap Buy", "frames 2");

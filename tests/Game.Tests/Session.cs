@@ -23,6 +23,7 @@ namespace Game.Tests
 			QualeVel.ViewSystem.Mode = "MainMenu";
 			// The game's dice are seeded, so that a test meets the same generated town and floors each run.
 			Rules._Rnd = new System.Random(1);
+			Wintellect.PowerCollections.Algorithms.Source = new System.Random(1);
 			ResetStatics(typeof(Rules), "ResourceNodes", "_BuildingStartTimes", "_Handedness", "_UnlockedVillagers", "_UnlockedItems", "_ConsumableInventory");
 			typeof(Rules).GetField("ResourceCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, int>());
 			ResetStatics(typeof(QuestManager), "CompletedQuests", "ActiveQuests", "TutorialText");

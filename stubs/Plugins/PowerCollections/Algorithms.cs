@@ -6,8 +6,8 @@ namespace Wintellect.PowerCollections
 {
 	public static class Algorithms
 	{
-		// The engine's Random offers only a float range, so shuffles draw from their own source.
-		static readonly System.Random Source = new System.Random();
+		// The engine's Random offers only a float range, so shuffles draw from their own source (the host may seed it).
+		public static System.Random Source = new System.Random();
 
 		public static T[] RandomShuffle<T>(this IEnumerable<T> collection)
 		{

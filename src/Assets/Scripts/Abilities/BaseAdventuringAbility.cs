@@ -158,7 +158,7 @@ namespace QualeVel
 			{
 				return false;
 			}
-			Player.FireEvent(new ActorEvent("CommandMove", "Direction", Player.CurrentCell.GetDirectionFromCell(Target)));
+			AdventureController.Controller.OnCommand("CommandMove" + Player.CurrentCell.GetDirectionFromCell(Target));
 			return true;
 		}
 

@@ -62,7 +62,8 @@ namespace QualeVel
 				return Refuse("That creature is too strong to enthrall.");
 			}
 			SpendTurn();
-			Target.ApplyEffect(new Parts.Enthralled(5));
+			// The creature's count runs out at the start of its sixth turn, when it turns back.
+			Target.ApplyEffect(new Parts.Enthralled(5 + 1));
 			if (Level >= 3)
 			{
 				Player.ApplyEffect(new Parts.Enthralling(2));

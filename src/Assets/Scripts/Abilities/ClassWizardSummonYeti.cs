@@ -66,7 +66,8 @@ namespace QualeVel
 			}
 			foreach (Actor A in GetEnemiesAround(Player.CurrentCell, GetRadius()))
 			{
-				A.ApplyEffect(new QualeVel.Parts.Frozen(GetDuration()));
+				// Frozen holds a creature while more than one of its turns is left.
+				A.ApplyEffect(new QualeVel.Parts.Frozen(GetDuration() + 1));
 			}
 			return true;
 		}

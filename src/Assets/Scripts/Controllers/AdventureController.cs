@@ -430,12 +430,12 @@ namespace QualeVel
 			bPlayerTurn = true;
 			bTurnBegun = false;
 			bLoadingMap = false;
-			CheckSeen();
 
 			if (Views.CurrentView == null || Views.CurrentView.ViewID != "Blank")
 			{
 				Views.SetView("Dungeon");
 			}
+			CheckSeen();
 		}
 
 		Map GenerateMap(DungeonBlueprint Dungeon, DungeonLevelBlueprint LevelBlueprint, int Floor)
