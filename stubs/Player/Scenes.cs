@@ -1,4 +1,4 @@
-// The host's part (stubs/Player): the table of what each engine scene holds, in place of Unity's scene files: its cameras and the scene's controller with the inspector fields its code reads.
+// The host's part (stubs/Player): the table of what each engine scene holds, in place of Unity's scene files: its two cameras (_UICamera and Main Camera) and an object carrying the scene's controller components.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

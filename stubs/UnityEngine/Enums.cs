@@ -27,10 +27,8 @@ namespace UnityEngine
 		Clamp
 	}
 
-	// World is not used by the game; it is the other choice a Transform.Rotate call can be given.
 	public enum Space
 	{
-		World,
 		Self
 	}
 }

@@ -42,11 +42,6 @@ namespace UnityEngine
 			get { return _Transform; }
 		}
 
-		public bool activeSelf
-		{
-			get { return _bActiveSelf; }
-		}
-
 		public bool activeInHierarchy
 		{
 			get

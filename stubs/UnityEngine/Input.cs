@@ -49,6 +49,10 @@ namespace UnityEngine
 
 		public static void ResetInputAxes()
 		{
+			KeysHeld.Clear();
+			KeysDown.Clear();
+			MouseDown = new bool[3];
+			MouseUp = new bool[3];
 		}
 	}
 }

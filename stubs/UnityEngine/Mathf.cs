@@ -66,16 +66,6 @@ namespace UnityEngine
 			return MathF.Round(f);
 		}
 
-		public static int RoundToInt(float f)
-		{
-			return (int)MathF.Round(f);
-		}
-
-		public static float Clamp01(float f)
-		{
-			return Clamp(f, 0f, 1f);
-		}
-
 		public static float Max(float a, float b)
 		{
 			return a > b ? a : b;

@@ -5,11 +5,6 @@ namespace UnityEngine
 	{
 		private Color[] _Pixels;
 
-		public Texture2D()
-			: this(0, 0)
-		{
-		}
-
 		public Texture2D(int width, int height)
 		{
 			this.width = width;

@@ -51,12 +51,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CreditsReturnToTheTownAndMainMenuLeavesTheTown()
+		public void TownCreditsAreLaidOutAndReturnToTheTownAndMainMenuLeavesTheTown()
 		{
 			using (Session s = Session.Town(QuietTown))
 			{
 				s.Run("tap Town", "tap Settings", "tap Credits");
 				Assert.Equal("Credits", s.View);
+				Assert.Contains("Command-Back @ 44,724", s.Run("show"));
 				s.Run("tap Back");
 				Assert.Equal("Town", s.View);
 				s.Run("tap Settings", "tap MainMenu", "frames 60");
@@ -64,6 +65,29 @@ namespace Game.Tests
 				Assert.Equal("MainMenu", ViewSystem.Mode);
 				s.Run("tap b4", "tap Back");
 				Assert.Equal("MainMenu", s.View);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void AnotherSlotContinuedAfterTheMainMenuShowsItsOwnGoldAndHand()
+		{
+			// Slot 2 holds 77 gold and the right hand; slot 1, where the town starts, 500 gold and the left hand.
+			using (Session s = Session.Town(() =>
+			{
+				QuietTown();
+				Rules.currentGameSlot = 1;
+				Rules.SetResource("Gold", 77);
+				Rules.FlushPrefs();
+				Rules.currentGameSlot = 0;
+				Rules.SetResource("Gold", 500);
+				Rules.SetHandedness("Left");
+			}))
+			{
+				s.Run("tap Town", "tap Settings", "tap MainMenu", "frames 60", "tap b1", "tap b2", "frames 120", "tap Town");
+				Assert.Equal("Town", s.Game.Scene);
+				Assert.Contains("\"77\"", s.Run("show"));
+				Assert.Contains("\"hand: right\"", s.Run("tap Settings", "show"));
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}

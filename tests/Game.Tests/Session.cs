@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Player;
@@ -19,12 +18,10 @@ namespace Game.Tests
 		{
 			Game = new GamePlayer(SaveFolder);
 			// Static game state outlives a scene, as in Unity; a new process starts with the default view mode
-			// and with the game state's caches and the quest lists not yet read.
+			// and with the quest lists not yet read.
 			QualeVel.ViewSystem.Mode = "MainMenu";
 			// The game's dice are seeded, so that a test meets the same generated town and floors each run.
 			Rules._Rnd = new System.Random(1);
-			ResetStatics(typeof(Rules), "ResourceNodes", "_BuildingStartTimes", "_Handedness", "_UnlockedVillagers", "_UnlockedItems", "_ConsumableInventory");
-			typeof(Rules).GetField("ResourceCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, int>());
 			ResetStatics(typeof(QuestManager), "CompletedQuests", "ActiveQuests", "TutorialText");
 			QuestManager.NewQuests.Clear();
 			QuestManager.CompletedQuestsMessages.Clear();

@@ -1022,6 +1022,7 @@ public static class Rules
 	public static bool LoadGame(int slot)
 	{
 		currentState = GameState.Load("saveslot" + slot + ".json");
+		ResourceCache.Clear(); ResourceNodes = null; _BuildingStartTimes = null; _Handedness = null; _UnlockedVillagers = null; _UnlockedItems = null; _ConsumableInventory = null;
 		if (currentState != null)
 		{
 			// Keep a copy of the save that loaded successfully.
@@ -1041,6 +1042,7 @@ public static class Rules
 	public static void ResetGame()
 	{
 		currentState = new GameState();
+		ResourceCache.Clear(); ResourceNodes = null; _BuildingStartTimes = null; _Handedness = null; _UnlockedVillagers = null; _UnlockedItems = null; _ConsumableInventory = null;
 		
 		AddItem("Pitchfork");
 		AddItem("FarmerArmor1");

@@ -1,4 +1,4 @@
-// Stand-in for the FingerGestures asset (stubs/Plugins): the static gesture events, raised by the host (the Player); SkipNextTap swallows the next tap.
+// Stand-in for the FingerGestures asset (stubs/Plugins): the static gesture events, raised by the host (the Player); nothing raises a swipe, so OnSwipe keeps no listener; SkipNextTap swallows the next tap.
 using UnityEngine;
 
 public class FingerGestures
@@ -13,11 +13,8 @@ public class FingerGestures
 
 	public enum SwipeDirection
 	{
-		None,
 		Up,
 		Down,
-		Left,
-		Right,
 	}
 
 	public static event FingerDownEventHandler OnFingerDown;
@@ -26,7 +23,11 @@ public class FingerGestures
 	public static event DragMoveEventHandler OnDragMove;
 	public static event DragEndEventHandler OnDragEnd;
 	public static event PinchMoveEventHandler OnPinchMove;
-	public static event SwipeEventHandler OnSwipe;
+	public static event SwipeEventHandler OnSwipe
+	{
+		add { }
+		remove { }
+	}
 
 	static bool bSkipNextTap;
 
@@ -47,7 +48,6 @@ public class FingerGestures
 		OnDragMove = null;
 		OnDragEnd = null;
 		OnPinchMove = null;
-		OnSwipe = null;
 	}
 
 	public static void RaiseFingerDown(int _FingerIndex, Vector2 _Pos)
@@ -106,15 +106,6 @@ public class FingerGestures
 		if (Handler != null)
 		{
 			Handler(_Pos1, _Pos2, _Delta);
-		}
-	}
-
-	public static void RaiseSwipe(Vector2 _StartPos, SwipeDirection _Direction, float _Velocity)
-	{
-		SwipeEventHandler Handler = OnSwipe;
-		if (Handler != null)
-		{
-			Handler(_StartPos, _Direction, _Velocity);
 		}
 	}
 }

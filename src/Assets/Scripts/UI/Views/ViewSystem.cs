@@ -140,7 +140,7 @@ namespace QualeVel
 				// The town registers no credits view of its own.
 				if (!Manager.HasView("Credits"))
 				{
-					Manager.AddView("Credits", 40, new CreditsView());
+					Manager.AddView("Credits", 40, new CreditsView()).InternalLayout(true);
 				}
 				Manager.SetView("Credits");
 				return true;
