@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QualeVel;
 using QualeVel.Parts;
 using UnityEngine;
@@ -303,6 +304,32 @@ namespace Game.Tests
 				Assert.Null(Find("Stairs"));
 				Assert.Contains("\"Mossy Woods - Floor 2\"", s.Run("show"));
 				Assert.Equal("Dungeon", s.View);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		// The tapat command for the point of the first line of show's _Shown that begins with _Name ("NAME @ X,Y").
+		public static string TapAt(string _Shown, string _Name)
+		{
+			string Line = _Shown.Split('\n').First(l => l.StartsWith(_Name));
+			return "tapat " + Line.Substring(Line.IndexOf(" @ ") + 3).Replace(',', ' ');
+		}
+
+		[Fact]
+		public void ShowListsTheActorsInSightAndTappingTheSeenStairsWalksDownThem()
+		{
+			using (Session s = Dungeon("Woods1_Easy", "Farmer"))
+			{
+				string Shown = s.Run("show");
+				Assert.Contains("\nPlayer @ 512,384\n", Shown);
+				Assert.Contains("\nPoisonSpider_EASY @ ", Shown);
+				// The frogs are under the fog of war or off the screen, the stairs far off in the fog.
+				Assert.DoesNotContain("Frog_EASY", Shown);
+				Assert.DoesNotContain("Stairs", Shown);
+				Beside(Find("Stairs"));
+				s.Run("frames 120");
+				s.Run(TapAt(s.Run("show"), "Stairs @"), "frames 30");
+				Assert.Equal(2, AdventureController._CurrentLevel);
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}

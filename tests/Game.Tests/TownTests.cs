@@ -193,6 +193,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ShowListsTheBuildingsWhereATapOpensTheirMenus()
+		{
+			using (Session s = Session.Town(QuietTown))
+			{
+				s.Run("tap Town");
+				s.Run(DungeonTests.TapAt(s.Run("show"), "building - Farm id:"));
+				Assert.Same(TownController.Instance.FindBuilding("Farm"), TownController.Instance.LastMenuActor);
+				Assert.True(PieMenuManager.Instance.ShowingMenu());
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void TappingAPlotOpensBuildingInfoForItsBuilding()
 		{
 			using (Session s = Session.Town(QuietTown))
