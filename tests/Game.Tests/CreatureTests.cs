@@ -214,6 +214,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheCouncilWaitsAboveRow12UntilTheHeroWalksUpToIt()
+		{
+			using (Session s = BossFloor("Woods3_Easy"))
+			{
+				Actor Elder = DungeonTests.Find("MushroomElder3");
+				Assert.True(Hero.CurrentCell.y < 12);
+				Assert.All(new[] { Elder, DungeonTests.Find("MushroomElder1"), DungeonTests.Find("MushroomElder4") }, A => Assert.True(A.CurrentCell.y > 12));
+				FindPath Route = new FindPath();
+				Route.PerformPathfind2(Controller.CurrentMap, Hero.CurrentCell.x, Hero.CurrentCell.y, Elder.CurrentCell.x, Elder.CurrentCell.y, Hero, true);
+				foreach (string Step in Route.Directions)
+				{
+					Assert.Equal("Dungeon", s.View);
+					Turn(s, "tap CommandMove" + Step);
+					if (Hero.CurrentCell.y >= 12)
+					{
+						break;
+					}
+				}
+				Assert.Equal("CouncilMoot1", Chat.ChatID);
+				Assert.True(Hero.CurrentCell.DistanceTo(Elder.CurrentCell) <= AdventureController.Visibility);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void AScarecrowMakesMonstersFleeAndARagecrowTurnsThemAwayFromTheHero()
 		{
 			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer"))

@@ -406,6 +406,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void LootIsRolledAmongUnownedGearAndOnlyNewGearIsListedAsFound()
+		{
+			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer", () => PickEquipmentView.Accessory = "Accessory_Useless"))
+			{
+				foreach (string Item in AdventureController.WeaponLootTable1.Concat(AdventureController.ArmorLootTable1).Concat(AdventureController.AccessoryLootTable1).Where(I => I != "Accessory_AlchemistsVial"))
+				{
+					Rules.AddItem(Item);
+				}
+				Controller.SpawnLoot(Controller.Player.CurrentCell, 0, "Chest");
+				s.Run("frames 60");
+				Assert.Equal("Accessory_AlchemistsVial", (ViewManager.Manager["PickGear"] as ViewPickGear).NewItem);
+				s.Run("tap UseNew", "frames 2");
+				Controller.ItemQueue.Enqueue("Equipment:Pitchfork_Flaming");
+				s.Run("frames 2", "tap UseNew", "frames 2");
+				Assert.Equal("Pitchfork_Flaming", PickEquipmentView.Weapon);
+				Assert.Equal(new[] { "Accessory_AlchemistsVial" }, Controller.ItemEntries.Select(E => E.Message));
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void AChestPaysGoldAndOffersGear()
 		{
 			using (Session s = DungeonTests.Dungeon("Woods1_Easy", "Farmer", () => PickEquipmentView.Accessory = "Accessory_Useless"))
@@ -465,6 +486,20 @@ namespace Game.Tests
 				Assert.Equal(0, Rules.GetResource("Key", 0));
 				Assert.Equal(Gold + 3, Rules.GetResource("Gold", 0));
 				Assert.Equal("PickGear", s.View);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void AFloorCanHoldAGoldChestThatAKeyOpens()
+		{
+			using (Session s = DungeonTests.Dungeon("Swamp1_Savage", "Farmer", () => AdventureController._CurrentLevel = 2))
+			{
+				Actor Chest = DungeonTests.Find("GoldChest");
+				Rules.AddResource("Key", 1);
+				s.Run(DungeonTests.Beside(Chest), "frames 120");
+				Assert.True(Chest.GetPart<Chest>().Opened);
+				Assert.Equal(0, Rules.GetResource("Key", 0));
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}
@@ -599,6 +634,15 @@ namespace Game.Tests
 				Health(Bell).Health -= 100;
 				Assert.NotNull(DungeonTests.Find("GoatfolkMauler_EASY"));
 				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
+		public void TeleportPadsArePlacedInPairs()
+		{
+			using (Session s = DungeonTests.Dungeon("Swamp1_Easy", "Farmer"))
+			{
+				Assert.Equal(2, Controller.CurrentMap.GetActors("LilypadTeleport").Count);
 			}
 		}
 

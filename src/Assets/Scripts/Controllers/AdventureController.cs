@@ -466,7 +466,9 @@ namespace QualeVel
 
 		void Populate(Map M, DungeonBlueprint Dungeon, int Floor)
 		{
-			Cell Start = FindStartCell(M);
+			// The Big Tree's council (CouncilSequenceManager) meets when the hero walks up to row 12: it starts below, the elders wait above.
+			bool bCouncil = (Dungeon.Name ?? string.Empty).StartsWith("Woods3") && Floor >= Dungeon.Levels.Count;
+			Cell Start = FindStartCell(M, bCouncil ? 4 : M.Height / 2);
 			if (Player.CurrentCell != null)
 			{
 				Player.CurrentCell.RemoveActor(Player);
@@ -480,7 +482,7 @@ namespace QualeVel
 				return;
 			}
 
-			Cell Far = FarthestWalkableCell(M, Start);
+			Cell Far = FarthestWalkableCell(M, Start, int.MaxValue);
 			if (Far != null && Far != Start)
 			{
 				if (Floor >= Dungeon.Levels.Count && EncounterManager.Encounters.ContainsKey("Boss_" + Dungeon.Name))
@@ -488,7 +490,7 @@ namespace QualeVel
 					// The boss floor: the boss (and its company) stand at the far end; its BossDoor part leaves the chest that turns into the exit.
 					foreach (string Boss in EncounterManager.Generate("Boss_" + Dungeon.Name))
 					{
-						Cell At = Far.IsReallyEmpty() ? Far : Far.GetReallyEmptyCellWithin(4);
+						Cell At = bCouncil ? FarthestWalkableCell(M, Start, 13) : (Far.IsReallyEmpty() ? Far : Far.GetReallyEmptyCellWithin(4));
 						if (At != null)
 						{
 							At.AddActor(Boss);
@@ -518,8 +520,7 @@ namespace QualeVel
 			int Features = Math.Max(1, (M.Width * M.Height) / 150);
 			for (int i = 0; i < Features; i++)
 			{
-				string Feature = GetRandomFeature();
-				if (!string.IsNullOrEmpty(Feature))
+				foreach (string Feature in EncounterManager.Generate(CurrentFloor.Features))
 				{
 					PlaceAwayFrom(M, Feature, Start, 2);
 				}
@@ -549,12 +550,11 @@ namespace QualeVel
 			Manager.Stage = Tutorial1Stage.Start;
 		}
 
-		Cell FindStartCell(Map M)
+		Cell FindStartCell(Map M, int cy)
 		{
 			Cell Best = null;
 			int BestDistance = int.MaxValue;
 			int cx = M.Width / 2;
-			int cy = M.Height / 2;
 			if (_CurrentDungeon.StartsWith("Tutorial"))
 			{
 				cx = 0;
@@ -576,7 +576,8 @@ namespace QualeVel
 			return Best ?? M.GetCell(cx, cy);
 		}
 
-		static Cell FarthestWalkableCell(Map M, Cell From)
+		// The walkable cell farthest from From, or the nearest empty one at or above row Row.
+		static Cell FarthestWalkableCell(Map M, Cell From, int Row)
 		{
 			Dictionary<Cell, int> Distance = new Dictionary<Cell, int>();
 			Queue<Cell> Open = new Queue<Cell>();
@@ -586,6 +587,10 @@ namespace QualeVel
 			while (Open.Count > 0)
 			{
 				Cell C = Open.Dequeue();
+				if (C.y >= Row && C.IsReallyEmpty())
+				{
+					return C;
+				}
 				if (Distance[C] > Distance[Far])
 				{
 					Far = C;
@@ -865,7 +870,7 @@ namespace QualeVel
 					Player.pPhysics.Skeleton.AddRemap("blockhead_animation,blockhead_weapons_pitchfork", Blueprint.GetTag("Image", string.Empty));
 				}
 			}
-			if (bNew)
+			if (bNew && !Rules.HasItem(Item))
 			{
 				Rules.AddItem(Item);
 				ItemEntries.Add(new CollectionEntry(Item, 1));
@@ -965,7 +970,7 @@ namespace QualeVel
 			{
 				foreach (string Item in Table)
 				{
-					if (ActorFactory.Factory.Blueprints.ContainsKey(Item) && ForClass(ActorFactory.Factory.Blueprints[Item], PickClassView.SelectedClass))
+					if (ActorFactory.Factory.Blueprints.ContainsKey(Item) && ForClass(ActorFactory.Factory.Blueprints[Item], PickClassView.SelectedClass) && !Rules.HasItem(Item))
 					{
 						Pool.Add(Item);
 					}
