@@ -334,17 +334,6 @@ namespace Game.Tests
 			}
 		}
 
-		// Runs _Commands, then frames until the creatures have had their turn and the hero may act again.
-		static void Turn(Session _Session, params string[] _Commands)
-		{
-			_Session.Run(_Commands);
-			_Session.Run("frames 2");
-			for (int i = 0; i < 600 && !(Controller.IsPlayerTurn() && !Hero.pPhysics.bActed); i++)
-			{
-				_Session.Game.Frame();
-			}
-		}
-
 		// Summon Yeti holds a frog still for the 2 turns that its text gives.
 		[Fact]
 		public void SummonYetiFreezesAFrogForTwoTurns()
@@ -353,11 +342,11 @@ namespace Game.Tests
 			{
 				Actor Frog = Put("Frog_EASY", Room(2), 2);
 				Cell Start = Frog.CurrentCell;
-				Turn(s, "tap Ability_SummonYeti");
-				Turn(s, "tap CommandWait");
+				CreatureTests.Turn(s, "tap Ability_SummonYeti");
+				CreatureTests.Wait(s, 1);
 				Assert.Same(Start, Frog.CurrentCell);
 				Assert.True(Frog.HasEffect("Frozen"));
-				Turn(s, "tap CommandWait");
+				CreatureTests.Wait(s, 1);
 				Assert.False(Frog.HasEffect("Frozen"));
 				Assert.Empty(EngineHost.Exceptions);
 			}
@@ -371,13 +360,11 @@ namespace Game.Tests
 			{
 				string Way = Room(2);
 				Actor Frog = Put("Frog_EASY", Way, 2);
-				Turn(s, "tap Ability_Enthrall", "frames 1", "tap CommandMove" + Way);
-				for (int i = 0; i < 4; i++)
-				{
-					Turn(s, "tap CommandWait");
-				}
+				s.Run("tap Ability_Enthrall", "frames 1");
+				CreatureTests.Turn(s, "tap CommandMove" + Way);
+				CreatureTests.Wait(s, 4);
 				Assert.False(Frog.IsHostile());
-				Turn(s, "tap CommandWait");
+				CreatureTests.Wait(s, 1);
 				Assert.True(Frog.IsHostile());
 				Assert.Empty(EngineHost.Exceptions);
 			}
