@@ -46,7 +46,7 @@ namespace Game.Tests
 		}
 
 		// The hero takes one turn with _Tap (e.g. "tap CommandMoveN"), and the monsters answer.
-		public static void Turn(Session _Session, string _Tap)
+		internal static void Turn(Session _Session, string _Tap)
 		{
 			Settle(_Session);
 			_Session.Run(_Tap);
@@ -54,7 +54,7 @@ namespace Game.Tests
 		}
 
 		// The hero waits _Turns turns.
-		public static void Wait(Session _Session, int _Turns)
+		internal static void Wait(Session _Session, int _Turns)
 		{
 			for (int i = 0; i < _Turns; i++)
 			{
