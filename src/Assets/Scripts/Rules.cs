@@ -1019,10 +1019,22 @@ public static class Rules
 		return System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "saveslot" + slot + ".json"));
 	}
 
+	// The values read from the game state once and kept; another game state makes them stale.
+	static void ClearCaches()
+	{
+		ResourceCache.Clear();
+		ResourceNodes = null;
+		_BuildingStartTimes = null;
+		_Handedness = null;
+		_UnlockedVillagers = null;
+		_UnlockedItems = null;
+		_ConsumableInventory = null;
+	}
+
 	public static bool LoadGame(int slot)
 	{
 		currentState = GameState.Load("saveslot" + slot + ".json");
-		ResourceCache.Clear(); ResourceNodes = null; _BuildingStartTimes = null; _Handedness = null; _UnlockedVillagers = null; _UnlockedItems = null; _ConsumableInventory = null;
+		ClearCaches();
 		if (currentState != null)
 		{
 			// Keep a copy of the save that loaded successfully.
@@ -1042,7 +1054,7 @@ public static class Rules
 	public static void ResetGame()
 	{
 		currentState = new GameState();
-		ResourceCache.Clear(); ResourceNodes = null; _BuildingStartTimes = null; _Handedness = null; _UnlockedVillagers = null; _UnlockedItems = null; _ConsumableInventory = null;
+		ClearCaches();
 		
 		AddItem("Pitchfork");
 		AddItem("FarmerArmor1");
