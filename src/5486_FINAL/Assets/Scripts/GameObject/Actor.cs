@@ -407,9 +407,9 @@ namespace QualeVel
 					for (int index = 0; index < this.Effects.Count; ++index)
 					{
 						effect = Effects[index];
-						if (effect.OverlayObject != null && effect.OverlayObject.GetComponent<Renderer>().enabled == false)
+						if (effect.OverlayObject != null)
 						{
-								effect.OverlayObject.GetComponent<Renderer>().enabled = true;
+								effect.OverlayObject.GetComponent<Renderer>().enabled = value;
 						}
 					}
 					if (pPhysics == null || pPhysics.Size != 2 || CurrentCell == null) //Only large objects with a cell reveal their neighbouring cells
@@ -567,10 +567,11 @@ namespace QualeVel
 				}
 				else
 				{
-					Part = null;
+					Part = new Bone();
 					Debug.LogError("Tried to use default image with an atlas: " + DefaultImage);
 				}
-				Part.BoneObject.name = DefaultImage;
+				if (Part.BoneObject != null)
+					Part.BoneObject.name = DefaultImage;
 				pPhysics.Skeleton.AddBone(Part);
 			}
 			else
@@ -762,7 +763,7 @@ namespace QualeVel
 		public void PlaySoundOnly(string Name, float PitchRandomNess, float VolumeRandomness)
 		{
 			AudioSource SoundPlayer = GO.GetComponent<AudioSource>();
-			if (SoundPlayer.isPlaying == false)
+			if (SoundPlayer == null || SoundPlayer.isPlaying == false)
 			{
 				PlaySound(Name, false, PitchRandomNess, VolumeRandomness, 0, 0);
 			}
@@ -1419,6 +1420,8 @@ namespace QualeVel
 					if (E1.Duration <= 0)
 					{
 						this.RemoveEffect(E1);
+						if (this.Effects.Contains(E1))
+							continue;
 						bRemoved = true;
 						break;
 					}
