@@ -149,7 +149,7 @@ public static class ClassManager
 	static Dictionary<string,bool> TempAbilities = new Dictionary<string, bool>();
 	public static bool HasAbility(string ID)
 	{
-		if (TempAbilities.ContainsKey(ID))
+		if (TempAbilities.ContainsKey(ID) || Rules.GetGamestateInt(ID,0) != 0)
 			return true;
 		else
 			return false;
