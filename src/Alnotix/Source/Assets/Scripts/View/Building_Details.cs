@@ -148,6 +148,7 @@ namespace QualeVel
 			JobProperties = JobController.Jobs[JobID];
 			Building = TownController.Instance.LastMenuActor.Blueprint;
 			BuildingID = TownController.Instance.LastMenuActor.ID;
+			SpriteManager.Instance.SetSprite(this.Controls["DialogBackground"]["BuildingBackground"]["Building"].Elements["ButtonFace"], ActorFactory.Factory.Blueprints[Building].Tags["Image_Default"]);
 
 			Actor selectedActor = TownController.Instance.FindBuildingByID(BuildingID);
 			ClassBuildingPart = selectedActor.GetPart<ClassBuilding>();
