@@ -1139,6 +1139,8 @@
                         if (cell != null && !cell.Actors.Contains(A))
                         {
                             cell.Actors.Add(A);
+                            cell.ActorWithPartCache.Clear();
+                            cell.ObjectsWithPartCache.Clear();
                         }
                     }
                 }
@@ -1222,6 +1224,8 @@
                         if (cell != null && cell.Actors.Contains(A))
                         {
                             cell.Actors.Remove(A);
+                            cell.ActorWithPartCache.Clear();
+                            cell.ObjectsWithPartCache.Clear();
                         }
                     }
                 }
