@@ -459,6 +459,7 @@ public class SpriterAnimationBone : Bone
 					Vector2 FinalPos = new Vector3(Position.x * ParentBone.Scale.x, Position.y * ParentBone.Scale.y, 0);
 					FinalPos = rotatePoint(FinalPos.x, FinalPos.y, ParentBone.Angle, ParentBone.Position.x, ParentBone.Position.y, FlipPos);
 					Scale = (new Vector3(Bones[Object.Parent].Scale.x * Scale.x, Bones[Object.Parent].Scale.y * Scale.y, 1)); 
+					Sprite.scale = new Vector3(Scale.x / ImageSizeRatio[i].x, Scale.y / ImageSizeRatio[i].y, 1);
 					SpriterObject ChildObject = Animation.Timelines[Object.Timeline].Keys[Object.Key].Objects[0];
 					float PivotOffsetX = ChildObject.PivotTimesSize.x;
 					float PivotOffsetY = ChildObject.PivotTimesSize.y;
