@@ -47,8 +47,6 @@ namespace QualeVel
             	}
                     if (C.CombatObject != null) {
                         Player.pPhysics.AttackActor(this, C.CombatObject, GetDamageModifier());
-
-                        C.CombatObject.GetPart<Parts.Combat>().Health -= Player.GetPart<Parts.Combat>().GetDamage(C.CombatObject.GetPart<Parts.Combat>().HealthType, GetDamageModifier());
                        
                     }
                 }
