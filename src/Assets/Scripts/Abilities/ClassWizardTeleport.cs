@@ -129,7 +129,7 @@ namespace QualeVel
 
                     if (NewCell != null && AdventureController.Controller.Stamina >= this.GetStaminaCost())
                     {
-                        if (this.Level == 1)
+                        if (this.Level >= 1)
                         {
                             this.Player.pPhysics.bActed = true;
                         }
