@@ -37,6 +37,8 @@ namespace QualeVel.Parts
 						if (ParentObject.CurrentCell != null)
 							ParentObject.CurrentCell.AddActor(ActorFactory.CreateActor(Object));
 						for (int ij = 0; ij < RandCells.Length; ij++) {
+							if (i <= 0)
+								return true;
 							if (RandCells[ij].IsWalkable()) {
 								RandCells[ij].AddActor(ActorFactory.CreateActor(Object));
 								i -= 1;
