@@ -195,7 +195,8 @@ namespace QualeVel
 				}
 				else
 				{
-					this.BoneObject.GetComponent<Renderer>().enabled = value;
+					Renderer renderer = this.BoneObject.GetComponent<Renderer>();
+					if (renderer != null) { renderer.enabled = value; }
 				}
 				this.VisibilityChanged();
 			}
