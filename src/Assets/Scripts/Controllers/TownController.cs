@@ -693,7 +693,7 @@ public class TownController : MonoBehaviour
 		if (TutorialStage == 64 && ViewManager.Manager.CurrentView.ViewID == "WorldMap") {
 			if (Rules.WonDungeonOnAnyLevel("Hills3")) {
 				ViewManager.Manager.QuickChat("PostUppmas1");
-				QuestManager.CompleteQuest("Hills1");
+				QuestManager.CompleteQuest("Hills3");
 				ViewManager.Manager.GetView<WorldmapView>().EnterView();			
 				NextTutorialStage();
 			}
