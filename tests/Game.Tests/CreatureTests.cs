@@ -592,6 +592,7 @@ namespace Game.Tests
 			{
 				Actor Frog = DungeonTests.Spawn("Frog_EASY", 2);
 				List<Actor> Old = Followers();
+				TemporaryFontPool.SmallFontQueue.Clear();
 				Health(Frog).Health -= 1;
 				List<Actor> Hearts = Followers();
 				Hearts.RemoveAll(A => Old.Contains(A));
@@ -604,6 +605,8 @@ namespace Game.Tests
 				Assert.Equal(Frog.WorldPosition + Offset, Hearts[0].WorldPosition);
 				s.Run("frames 120");
 				Assert.True(Hearts[0].bDestroyed && Hearts[1].bDestroyed);
+				// The damage number's text goes back to its pool once.
+				Assert.Single(TemporaryFontPool.SmallFontQueue);
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}

@@ -24,7 +24,7 @@ namespace QualeVel
 			
 			Life -= Time.deltaTime;
 			
-			if (Life <= 0){
+			if (Life <= 0 && GetComponent<Renderer>().enabled){
 				A = null;
 				GetComponent<Renderer>().enabled = false;
 				TemporaryFontPool.SmallFontQueue.Enqueue(gameObject);
