@@ -257,7 +257,7 @@ namespace QualeVel
 
 		public void Select(string ID, bool bDoSounds = true)
 		{
-			for (int x = 0; x <= NavGrid.GetUpperBound(0); x++)
+			for (int x = 0; NavGrid != null && x <= NavGrid.GetUpperBound(0); x++)
 			{
 				for (int y = 0; y <= NavGrid.GetUpperBound(1); y++)
 				{
