@@ -376,7 +376,7 @@ namespace QualeVel.Parts {
                 List<string> NamesToRemove = new List<string>();
                 foreach (string key in ParentObject.pPhysics.Skeleton.NamedBones.Keys)
                 {
-                    if (key.StartsWith("Health"))
+                    if (key.StartsWith("Health") || key.StartsWith("Stone_Heart"))
                     {
                         NamesToRemove.Add(key);
                     }
@@ -385,6 +385,7 @@ namespace QualeVel.Parts {
                 {
                     ParentObject.pPhysics.Skeleton.DestroyNamedBone(Name);
                 }
+                HeartBones.Clear();
 
                 {
                     string SpriteString = "AdventureUIAtlas1,StoneHeart";
