@@ -28,8 +28,8 @@ namespace QualeVel
 
 		public BuyItemTileControl(string Item, ViewControlAnchor _Anchor, Vector3 _Offset, string _Label = "BUY", string _Command = null, bool _ShowCost = true, float _Scale = 1.0f)
 		{
-			Command = "TapCommand{nopunch}-FlipCard:" + Item;
-			SelectedCommand = "TapCommand{nopunch}-FlipCard:" + Item;
+			Command = "TapCommand{nopunch}-FlipCard" + Item;
+			SelectedCommand = "TapCommand{nopunch}-FlipCard" + Item;
 
 			Blueprint = ActorFactory.Factory.Blueprints[Item];
 
