@@ -519,7 +519,7 @@ public static class Rules
 
 		foreach (ResourceNodeEntry entry in GetResourceNodes())
 		{
-			if (Soonest == null)
+			if (Soonest == null && entry.SpawnTime > DateTime.Now)
 				Soonest = entry;
 			else
 			{
@@ -1048,7 +1048,7 @@ public static class Rules
 				Debug.LogError("savelastgood->" + e);
 			}
 		}
-		return true;
+		return currentState != null;
 	}
 
 	public static void ResetGame()
@@ -1577,7 +1577,7 @@ public static class Rules
 				if (CarryPenUntilMisses)
 					CarryPenUntilMisses = false;
 			} while (NewRoll == Dice_yMax && Total + Dice_PlusMinus_z_Bonus + AdditionalBonus < TargetInclusive);
-			if (Total + Dice_PlusMinus_z_Bonus >= TargetInclusive)
+			if (Total + Dice_PlusMinus_z_Bonus + AdditionalBonus >= TargetInclusive)
 			{
 				++Result;
 			}
