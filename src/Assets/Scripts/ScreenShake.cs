@@ -32,7 +32,7 @@ public class ScreenShake : MonoBehaviour
             Accum = new Vector3(0.0f, 0.0f, 0.0f);
 
             Vector3 K = UnityEngine.Random.insideUnitSphere * shake;
-            Accum += K;
+            Accum += new Vector3(K.x, K.y, 0.0f);
             transform.position += new Vector3(K.x, K.y, 0.0f);
 
             shake -= Time.deltaTime * falloff;
