@@ -114,7 +114,7 @@ namespace QualeVel
 				this._Flip = value;
 				if (this._Flip == SkeletonAnimationFlipSetting.Flipped)
 				{
-					foreach (Bone current in this.Bones)
+					foreach (Bone current in this.Bones ?? new List<Bone>())
 					{
 						if (current.bFlippable)
 						{
@@ -135,7 +135,7 @@ namespace QualeVel
 				}
 				if (this._Flip == SkeletonAnimationFlipSetting.Unflipped)
 				{
-					foreach (Bone current3 in this.Bones)
+					foreach (Bone current3 in this.Bones ?? new List<Bone>())
 					{
 						if (current3.bFlippable)
 						{
@@ -193,7 +193,7 @@ namespace QualeVel
 					return;
 				}
 				this._hflip = value;
-				foreach (Bone current in this.Bones)
+				foreach (Bone current in this.Bones ?? new List<Bone>())
 				{
 					current.bFlipped = value;
 				}
@@ -265,7 +265,7 @@ namespace QualeVel
 
 		public SpriterAnimationBone PlayStatusEffect(string ID, float Scale = 1f)
 		{
-			if (!this.NamedBones.ContainsKey(ID))
+			if (!this.HasNamedBone(ID))
 			{
 				if (this.StatusOffset == new Vector3(0f, 0f, 0f))
 				{
