@@ -21,8 +21,8 @@ namespace QualeVel
             }
             Elements["ButtonFace"].name = "ViewImageFace: " + Sprite;            
             Elements["ButtonFace"].GetComponent<exSprite>().anchor = exPlane.Anchor.MidCenter;
-            Width = Elements["ButtonFace"].GetComponent<exSprite>().width;
-            Height = Elements["ButtonFace"].GetComponent<exSprite>().height;
+            Width = Elements["ButtonFace"].GetComponent<exSprite>().width * Scale;
+            Height = Elements["ButtonFace"].GetComponent<exSprite>().height * Scale;
             Elements["ButtonFace"].GetComponent<exSprite>().ppfScale = new Vector2(Scale,Scale);
             Offset = _Offset;
         }
