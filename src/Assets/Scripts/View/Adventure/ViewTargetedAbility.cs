@@ -95,7 +95,7 @@ namespace QualeVel
 
 		public void OnOk ()
 		{
-			if (Shape == TargetedAbilityShape.Cell && OnSelected != null) {
+			if (Shape == TargetedAbilityShape.Cell && OnSelected != null && !(Selected.x == -1 && Selected.y == -1)) {
 				OnSelected (Selected.x, Selected.y);
 				return;
 			}
