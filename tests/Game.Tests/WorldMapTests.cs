@@ -229,6 +229,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnotherMegaChestWithEveryItemOwnedGoesStraightBackToTown()
+		{
+			using (Session s = Map(72, () =>
+			{
+				Won("Swamp2_Easy", "Farmer");
+				Won("Swamp3_Easy", "Farmer");
+				Rules.SetGamestateInt("Swamp2_MegaChest", 1);
+			}))
+			{
+				foreach (string Item in ActorFactory.Factory.Blueprints.Keys)
+				{
+					Rules.AddItem(Item);
+				}
+				s.Run("tap MegaChestSwamp3", "frames 60");
+				Assert.Equal("Town", s.View);
+				Assert.Equal(0, Rules.GetGamestateInt("Swamp3_MegaAward", 1));
+				Assert.Empty(EngineHost.Exceptions);
+			}
+		}
+
+		[Fact]
 		public void ADungeonWithAnActiveQuestShowsAMissiveThatOpensTheQuests()
 		{
 			using (Session s = Map(5, () => Rules.SetGamestateString("ActiveQuests", "[SPROG1]")))

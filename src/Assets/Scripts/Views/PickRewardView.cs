@@ -229,6 +229,13 @@ namespace QualeVel
                         Debug.Log("Bad item: " + ItemGenerated);
                     }
                 }
+                if (AddedCount == 1)
+                {
+                    Panel.Clear();
+                    Rules.SetGamestateInt(Dungeon + "_MegaAward", 0);
+                    Manager.SetView("Town");
+                    return;
+                }
             }
 
             string[,] RealGrid = new string[2, Grid.Count];
@@ -305,7 +312,7 @@ namespace QualeVel
             }
             if (Command.Contains("PickSpecial:Wisp"))
             {
-                ClassManager.UnlockClass(Choices[0]);
+                ClassManager.UnlockClass("Vampire");
                 string BuildingToBuild = "Mansion";
                 MetricsManager.LogEvent("DungeonRewardChoice:Selected:" + BuildingToBuild);
                 SoundManager.PlaySound("Hammering");
@@ -334,7 +341,7 @@ namespace QualeVel
             }
             if (Command.Contains("PickSpecial:Tome"))
             {
-                ClassManager.UnlockClass(Choices[0]);
+                ClassManager.UnlockClass("Wizard");
                 string BuildingToBuild = "Tower";
                 MetricsManager.LogEvent("DungeonRewardChoice:Selected:" + BuildingToBuild);
                 SoundManager.PlaySound("Hammering");
