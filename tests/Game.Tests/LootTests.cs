@@ -641,7 +641,7 @@ namespace Game.Tests
 		[Fact]
 		public void TeleportPadsArePlacedInPairs()
 		{
-			using (Session s = DungeonTests.Dungeon("Swamp1_Easy", "Farmer"))
+			using (Session s = DungeonTests.Dungeon("Swamp1_Easy", "Farmer", () => AdventureController._CurrentLevel = 2))
 			{
 				Assert.Equal(2, Controller.CurrentMap.GetActors("LilypadTeleport").Count);
 			}
