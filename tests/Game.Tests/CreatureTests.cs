@@ -225,8 +225,13 @@ namespace Game.Tests
 				Route.PerformPathfind2(Controller.CurrentMap, Hero.CurrentCell.x, Hero.CurrentCell.y, Elder.CurrentCell.x, Elder.CurrentCell.y, Hero, true);
 				foreach (string Step in Route.Directions)
 				{
-					Assert.Equal("Dungeon", s.View);
-					Turn(s, "tap CommandMove" + Step);
+					// A monster in the way is fought until the step is free.
+					Cell From = Hero.CurrentCell;
+					for (int i = 0; i < 10 && Hero.CurrentCell == From; i++)
+					{
+						Assert.Equal("Dungeon", s.View);
+						Turn(s, "tap CommandMove" + Step);
+					}
 					if (Hero.CurrentCell.y >= 12)
 					{
 						break;

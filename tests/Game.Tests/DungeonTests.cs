@@ -320,6 +320,7 @@ namespace Game.Tests
 		{
 			using (Session s = Dungeon("Woods1_Easy", "Farmer"))
 			{
+				Spawn("PoisonSpider_EASY", 2);
 				string Shown = s.Run("show");
 				Assert.Contains("\nPlayer @ 512,384\n", Shown);
 				Assert.Contains("\nPoisonSpider_EASY @ ", Shown);

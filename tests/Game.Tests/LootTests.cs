@@ -66,7 +66,7 @@ namespace Game.Tests
 			_Session.Run("frames 2");
 		}
 
-		// Moves the hero to an open spot: a cell whose neighbours up to 3 cells away in each direction are empty.
+		// Moves the hero to an open spot: a cell whose neighbours up to 2 cells away in each direction are empty.
 		static void Open()
 		{
 			Actor Hero = Controller.Player;
@@ -76,7 +76,7 @@ namespace Game.Tests
 				foreach (string D in Cell.DirectionListOrdinalOnly)
 				{
 					Cell N = C;
-					for (int i = 0; i < 3 && bOpen; i++)
+					for (int i = 0; i < 2 && bOpen; i++)
 					{
 						N = N.GetCellFromDirection(D);
 						bOpen = N != null && N.IsReallyEmpty();

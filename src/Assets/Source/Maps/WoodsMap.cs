@@ -78,20 +78,20 @@ namespace QualeVel.MapMaker
             // North
             if (Direction.Contains("N"))
             {
-                y1 = y - Width;
+                y1 = y - Height;
                 y2 = y;
             }
             // South
             else if (Direction.Contains("S"))
             {
                 y1 = y;
-                y2 = y + Width;
+                y2 = y + Height;
             }
             // Either!
             else
             {
-                y1 = (int)(y - Math.Floor((double)(Width / 2)));
-                y2 = (int)(y + Math.Ceiling((double)(Width / 2)));
+                y1 = (int)(y - Math.Floor((double)(Height / 2)));
+                y2 = (int)(y + Math.Ceiling((double)(Height / 2)));
             }
 
 
@@ -181,7 +181,7 @@ namespace QualeVel.MapMaker
                 {
                     for (int iExitTry = 0; iExitTry < 10; iExitTry++)
                     {
-                        if (BuildHallway(Rules.Random(x1, x2), y2 + 1, "N") == true)
+                        if (BuildHallway(Rules.Random(x1, x2), y2 + 1, "S") == true)
                         {
                             break;
                         }
@@ -268,7 +268,7 @@ namespace QualeVel.MapMaker
             if (Direction == "S")
             {
                 tx = x;
-                ty = y - Length;
+                ty = y + Length;
 
                 // Check Left and Right
                 if (iMap[x + 1, y] != 0)
