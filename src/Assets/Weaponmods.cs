@@ -70,6 +70,16 @@ namespace QualeVel.Parts
 			Object.RegisterPartEvent (this, "GenericWeaponTriggerUltimate");
 		}
 		
+		private static bool HasOpenCardinal (Cell C, List<Cell> HitCells)
+		{
+			foreach (string Dir in new string[] { "N", "E", "S", "W" }) {
+				Cell N = C.GetCellFromDirection (Dir);
+				if (N != null && !HitCells.Contains (N))
+					return true;
+			}
+			return false;
+		}
+		
 		public static string GetText ()
 		{
 			return "Shoots a frost barb that deals 1-2 damage and freezes enemies for 1 turn. Works once per enemy.";
@@ -109,6 +119,8 @@ namespace QualeVel.Parts
 							IceChips (Next);
 						}
 					}
+					if (!HasOpenCardinal (TestCell, HitCells))
+						break;
 					while (Next == null || HitCells.Contains(Next)) {
 						Next = TestCell.GetCellFromDirection(Rules.GetRandomCardinalDirection ());
 					}
@@ -316,6 +328,8 @@ namespace QualeVel.Parts
 				}
 				for (int I = 0; I < Length; I++) {
 					Cell CellNext = StartCell.GetCellFromDirection (Order [Start + I]);
+					if (CellNext == null)
+						continue;
 					CellNext.Flames (I * 0.05f);
 					Actor CombatObject = CellNext.CombatObject;
 					if (CombatObject != null && !FireReceivers.Contains(CombatObject)) {
