@@ -129,6 +129,7 @@ namespace QualeVel
 			get { return _Image; }
 			set {
 				_Image = value;
+				BaseSprite = value;
 				SpriteManager.Instance.SetSprite(Elements["ButtonFace"], value);
 				Width = Elements["ButtonFace"].GetComponent<exSprite>().width*_Scale;
 				Height = Elements["ButtonFace"].GetComponent<exSprite>().height*_Scale;
