@@ -537,7 +537,7 @@ namespace QualeVel.Parts
 
                                 ParentObject.CurrentCell.ParentMap.GetCell(x - xdir, y - ydir).AddActor(ParentObject);
 
-                                if (ParentObject.CurrentCell.ParentMap.GetCell(x, y).CombatObject != null)
+                                if (ParentObject.HasTag("Animation_Charge") && ParentObject.CurrentCell.ParentMap.GetCell(x, y).CombatObject != null)
                                 {
                                     ParentObject.pPhysics.AttackActor(ParentObject.CurrentCell.ParentMap.GetCell(x, y).CombatObject);
                                 }
