@@ -876,8 +876,9 @@ namespace QualeVel
 			{
 				if( bTapLooking == false )
 				{
-					Vector2 FingerPos = MainCamera.GetComponent<Camera>().WorldToScreenPoint(AdventureController.Controller.Player.CurrentCell.GetCellFromDirection("E").Center);
-					LookingAtCell = AdventureController.Controller.Player.CurrentCell.GetCellFromDirection("E");
+					Cell EastCell = AdventureController.Controller.Player.CurrentCell.GetCellFromDirection("E") ?? AdventureController.Controller.Player.CurrentCell;
+					Vector2 FingerPos = MainCamera.GetComponent<Camera>().WorldToScreenPoint(EastCell.Center);
+					LookingAtCell = EastCell;
 					bTapLooking = true; LookAt(FingerPos);
 				
 				}
