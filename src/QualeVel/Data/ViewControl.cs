@@ -152,7 +152,7 @@ namespace QualeVel
 
 
 			}
-			ResizeCollider(Width, Height);
+			ResizeCollider(this._ColliderWidth, this._ColliderHeight);
 			this.EnableCollider();
 		}
 
@@ -403,7 +403,7 @@ namespace QualeVel
 								Fadeout(t.gameObject);
 							}
 							if(t.gameObject.GetComponent<Collider>()!=null)
-								t.gameObject.GetComponent<Collider>().enabled=true;
+								t.gameObject.GetComponent<Collider>().enabled=false;
 						}
 					}
 				catch (Exception e)
