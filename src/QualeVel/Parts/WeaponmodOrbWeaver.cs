@@ -29,7 +29,6 @@ namespace QualeVel.Parts
                         if (c.CombatObject != null && !c.CombatObject.IsPlayer())
                         {
                             c.CombatObject.ApplyEffect(new Webbed(1));
-                            return true;
                         }
                     }
                 }
