@@ -36,7 +36,7 @@ namespace QualeVel.Parts
                                 c = c2;
                             }
                             Cell c3 = c2.GetCellFromDirection(dir);
-                            if (c3.Wall != 0)
+                            if (c3 == null || c3.Wall != 0)
                             {
                                 break;
                             }
