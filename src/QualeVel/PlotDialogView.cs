@@ -189,7 +189,10 @@ namespace QualeVel
                     Rules.SetBuildingConstructionEnd(B1, DateTime.Now + new TimeSpan(0,0, Convert.ToInt32(ActorFactory.Factory.Blueprints[Building].GetTag("BuildTime",string.Empty))) );
 					Rules.UseResources(Cost, false);
                     SoundManager.PlaySound("Hammering");
-					Rules.FinishBuildingConstruction(B1, true);
+					if (Rules.BuildBuiltSecondsRemaining(B1) <= 0)
+					{
+						Rules.FinishBuildingConstruction(B1, true);
+					}
 					
 					Plot = null;
 					

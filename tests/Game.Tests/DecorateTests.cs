@@ -185,7 +185,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BuildOnAPlotPaysItsCostAndBuildsItsBuilding()
+		public void BuildOnAPlotPaysItsCostAndPutsItsBuildingUnderConstruction()
 		{
 			using (Session s = Town(() => Rules.SetResource("Gold", 1000)))
 			{
@@ -205,8 +205,8 @@ namespace Game.Tests
 				Actor Forge = Only("Forge");
 				Assert.Equal("5,16", At(Forge));
 				Assert.Same(Forge, Map.GetCell(5, 16).Building);
-				Assert.Equal(1, Rules.GetGamestateInt("Count_Forge", 0));
-				Assert.Equal(1, Rules.GetGamestateInt("U_Class_Warrior", 0));
+				Assert.True(Rules.BuildingBeingBuilt(Forge.ID));
+				Assert.Equal(0, Rules.GetGamestateInt("U_Class_Warrior", 0));
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}
