@@ -56,7 +56,7 @@ namespace QualeVel
             StringBuilder sb = new StringBuilder();
 
             int PartIndex = 0;
-            string[] CostParts = Award.Split(',');
+            string[] CostParts = Array.FindAll(Award.Split(','), p => p.Split(':')[0] == "Jewel");
             foreach (string CostPart in CostParts)
             {
                 string[] Parts = CostPart.Split(':');
