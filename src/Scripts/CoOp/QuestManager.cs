@@ -153,7 +153,7 @@ namespace QualeVel {
 
                 }
                 if(After!=null)
-                    OnAck = After;
+                    OnAck += After;
                 SoundManager.PlaySound("Complete");
                 ViewManager.Manager.ShowDialog(GetQuest(ID).Name, "Quest Complete", OnAck);
             }
