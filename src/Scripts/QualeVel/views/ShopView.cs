@@ -197,7 +197,7 @@ namespace QualeVel
 				(this["PickVampire"] as ShopClassButton).Enable();
 				(this["PickArcher"] as ShopClassButton).Enable();
 
-				if(InputManager.ControllerConnected)
+				if(InputManager.ControllerConnected && Controls.ContainsKey("LeftTrigger"))
 				{
 					this["LeftTrigger"].Enable();
 					this["RightTrigger"].Enable();
@@ -220,7 +220,7 @@ namespace QualeVel
 				(this["PickVampire"] as ShopClassButton).Disable();
 				(this["PickArcher"] as ShopClassButton).Disable();
 
-				if(InputManager.ControllerConnected)
+				if(InputManager.ControllerConnected && Controls.ContainsKey("LeftTrigger"))
 				{
 					this["LeftTrigger"].Disable();
 					this["RightTrigger"].Disable();
