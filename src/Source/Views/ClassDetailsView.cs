@@ -172,6 +172,7 @@ namespace QualeVel
 			// Get the building ID
 			Building = TownController.Instance.LastMenuActor.Blueprint;
 			BuildingID = TownController.Instance.LastMenuActor.ID;
+			SpriteManager.Instance.SetSprite(Controls["DialogBackground"]["BuildingBackground"]["Building"].Elements["ButtonFace"], ActorFactory.Factory.Blueprints[Building].Tags["Image_Default"]);
 			
 			// Set the Building/Plot
 			Actor BuildingActor = TownController.Instance.FindBuildingByID(BuildingID);
