@@ -199,7 +199,7 @@ public class ViewPanel : ViewControl
     public float GetPercentageScrolled()
     {
         try{
-            float Divisor = ((ScrollMax+StartY));
+            float Divisor = ((ScrollMax+StartY)-(ScrollMin+StartY));
         if(Divisor == 0){
            Divisor = 1;
            }
