@@ -742,6 +742,11 @@ namespace QualeVel.Parts
                 if (bSkipAddingActor)
                 {
                     Cell dcell = ParentObject.CurrentCell.GetCellFromDirection(Direction);
+                    if (dcell == null)
+                    {
+                        Cell.bMutePlayerFootstep = false;
+                        return base.FireEvent(E);
+                    }
                     List<Actor> AdjactentActors = null;
                     if(ParentObject.IsPlayer())
                     {
@@ -820,7 +825,7 @@ namespace QualeVel.Parts
                                     Sparkle.AddComponent<Temporary>().Duration = 0.49f;
                                     i.Destroy();
                                     Cell newcell = dcell.GetCellFromDirection(Direction);
-                                    if (newcell.IsUnoccupied())
+                                    if (newcell != null && newcell.IsUnoccupied())
                                     {
                                         bool b = ParentObject.FireEvent(E);
                                         Cell.bMutePlayerFootstep = false;
