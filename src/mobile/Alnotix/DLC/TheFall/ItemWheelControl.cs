@@ -101,6 +101,8 @@ namespace QualeVel
 					InitialSelection = Rules.GetGamestateString("Sel" + TypeFilter + ClassFilter, String.Empty);
 				}
 
+				_SelectedItem = 0;
+				TargetRotation = 0;
 				for (int i=0; i<Cards.Count; i++)
 				{
 					if (Cards[i].ItemID == InitialSelection)
