@@ -281,9 +281,9 @@ namespace QualeVel
                     int BuildY = Building.CurrentCell.y;
                     string Bp = Plot.Building;
                     Building.Destroy();
-                    string BEMq = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, true);
-                    Rules.SetBuildingConstructionEnd(BEMq, DateTime.Now + new TimeSpan());
-                    Rules.FinishBuildingConstruction(BEMq, true);
+                    string NewBuildingID = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, true);
+                    Rules.SetBuildingConstructionEnd(NewBuildingID, DateTime.Now + new TimeSpan());
+                    Rules.FinishBuildingConstruction(NewBuildingID, true);
                 }
                 catch (System.Exception e)
                 {
@@ -326,9 +326,9 @@ namespace QualeVel
                     int BuildY = Building.CurrentCell.y;
                     string Bp = Plot.Building;
                     Building.Destroy();
-                    string BEMq = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, false);
-                    Rules.SetBuildingConstructionEnd(BEMq, DateTime.Now + new TimeSpan());
-                    Rules.FinishBuildingConstruction(BEMq, true);
+                    string NewBuildingID = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, false);
+                    Rules.SetBuildingConstructionEnd(NewBuildingID, DateTime.Now + new TimeSpan());
+                    Rules.FinishBuildingConstruction(NewBuildingID, true);
                 }
                 catch (System.Exception e)
                 {
@@ -354,9 +354,9 @@ namespace QualeVel
                     int BuildY = Building.CurrentCell.y;
                     string Bp = Plot.Building;
                     Building.Destroy();
-                    string BEMq = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, false);
-                    Rules.SetBuildingConstructionEnd(BEMq, DateTime.Now + new TimeSpan());
-                    Rules.FinishBuildingConstruction(BEMq, true);
+                    string NewBuildingID = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, false);
+                    Rules.SetBuildingConstructionEnd(NewBuildingID, DateTime.Now + new TimeSpan());
+                    Rules.FinishBuildingConstruction(NewBuildingID, true);
                 }
                 catch (System.Exception e)
                 {

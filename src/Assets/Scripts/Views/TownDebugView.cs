@@ -47,9 +47,9 @@ namespace QualeVel
                     int BuildY = A.CurrentCell.y;
                     string Bp = Plot.Building;
                     A.Destroy();
-                    string BEMq = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, false);
-                    Rules.SetBuildingConstructionEnd(BEMq, System.DateTime.Now + new System.TimeSpan());
-                    Rules.FinishBuildingConstruction(BEMq, true);
+                    string NewBuildingID = TownController.Instance.BuildBuilding(Bp, BuildX, BuildY, false, false);
+                    Rules.SetBuildingConstructionEnd(NewBuildingID, System.DateTime.Now + new System.TimeSpan());
+                    Rules.FinishBuildingConstruction(NewBuildingID, true);
                 }
             }
             if (Command == "ItemReset")
