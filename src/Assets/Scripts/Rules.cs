@@ -481,11 +481,11 @@ public static class Rules
 	{
 		ResourceNodes = new List<ResourceNodeEntry>();
 
-		string NoodEntr = GetGamestateString("RNodes", string.Empty);
-		if (NoodEntr == string.Empty)
+		string SavedNodes = GetGamestateString("RNodes", string.Empty);
+		if (SavedNodes == string.Empty)
 			return;
 
-		string[] Entries = NoodEntr.Split(',');
+		string[] Entries = SavedNodes.Split(',');
 
 		foreach (string entry in Entries)
 		{
