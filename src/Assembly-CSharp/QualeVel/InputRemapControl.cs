@@ -22,20 +22,20 @@ namespace QualeVel
 
         public override void Create()
         {
-            string blah = cInput.GetText(this.Item, 0);
-            if (blah.Contains("(2)"))
+            string ActionName = cInput.GetText(this.Item, 0);
+            if (ActionName.Contains("(2)"))
             {
-                blah = string.Empty;
+                ActionName = string.Empty;
             }
 
-            if (blah.Contains("(3)"))
+            if (ActionName.Contains("(3)"))
             {
-                blah = string.Empty;
+                ActionName = string.Empty;
             }
 
-            blah = blah.Replace(" (1)", string.Empty);
+            ActionName = ActionName.Replace(" (1)", string.Empty);
 
-            this.AddChild("Text", new ViewLabel(ViewBindingButton.MapReadable(blah), ViewLabelSize.Tiny, ViewControlAnchor.MidLeft, new Vector3(180f, 0, 0), 0f));
+            this.AddChild("Text", new ViewLabel(ViewBindingButton.MapReadable(ActionName), ViewLabelSize.Tiny, ViewControlAnchor.MidLeft, new Vector3(180f, 0, 0), 0f));
             (this["Text"] as ViewLabel).Offset -= new Vector3((this["Text"] as ViewLabel).Width, 0, 0);
             this.AddChild("C1", new ViewBindingButton(cInput.GetText(this.Item, 1), (int)(220f * this._Scale), (int)(55f * this._Scale), ViewControlAnchor.MidLeft, new Vector3(210f, 0, 0), "Command-Remap:1:" + this.Item, string.Empty, true));
             this.AddChild("C2", new ViewBindingButton(cInput.GetText(this.Item, 2), (int)(220f * this._Scale), (int)(55f * this._Scale), ViewControlAnchor.MidLeft, new Vector3(210f + (230f * this._Scale), 0, 0), "Command-Remap:2:" + this.Item, string.Empty, true));
