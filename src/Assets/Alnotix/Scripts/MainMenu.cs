@@ -61,15 +61,15 @@ public class DumbSprite:UnityEngine.MonoBehaviour {
             Width=meshRenderer.material.mainTexture.width;
             Height=meshRenderer.material.mainTexture.height;
 
-            float HOOSKER=0.5f;
-            float WOOSKER=0.5f-(float)Height/2f;
+            float OffsetX=0.5f;
+            float OffsetY=0.5f-(float)Height/2f;
 
             mesh.name="a mesh!";
             mesh.vertices=new UnityEngine.Vector3[] {
-                new UnityEngine.Vector3(0-(float)Width/2+HOOSKER,0+WOOSKER,0),
-                new UnityEngine.Vector3(Width-Width/2f+HOOSKER,0+WOOSKER,0),
-                new UnityEngine.Vector3(0-(float)Width/2+HOOSKER,Height+WOOSKER,0),
-                new UnityEngine.Vector3(Width-Width/2f+HOOSKER,Height+WOOSKER,0)
+                new UnityEngine.Vector3(0-(float)Width/2+OffsetX,0+OffsetY,0),
+                new UnityEngine.Vector3(Width-Width/2f+OffsetX,0+OffsetY,0),
+                new UnityEngine.Vector3(0-(float)Width/2+OffsetX,Height+OffsetY,0),
+                new UnityEngine.Vector3(Width-Width/2f+OffsetX,Height+OffsetY,0)
                 };
             mesh.uv=new UnityEngine.Vector2[] {
                 new UnityEngine.Vector2(0,0),
