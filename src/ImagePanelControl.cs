@@ -14,7 +14,7 @@ namespace QualeVel
 			GameObject Plate = (GameObject)Resources.Load("Prefabs/"+ImagePrefab);
 			
 			Anchor = _Anchor;
-			AddElement("Image", (GameObject)(GameObject.Instantiate(Plate)));
+			AddElement("Image", GameObject.Instantiate(Plate));
 			
 			this.Plate = Elements["Image"];
 			this.Elements["Image"].name = _Command;

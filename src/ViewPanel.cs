@@ -19,7 +19,7 @@ public class ViewPanelScrollbar : ViewControl
 
     public float GetRatio()
     {
-        float R = 2.0f * (MyPanel.ScrollMax/((768/Height)*(float)Screen.height));
+        float R = 2.0f * (MyPanel.ScrollMax/((768/Height)* Screen.height));
         return R;
         }
 

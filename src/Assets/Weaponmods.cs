@@ -180,7 +180,7 @@ namespace QualeVel.Parts
 					if (!Actor.HasTag ("FireImmune") && !Actor.IsPlayer()) {
 						int num = Rules.Random (4, 6);
 						if (!Actor.IsPlayer() && Player.HasPart ("AccessorymodHelmOfFlames"))
-							num = (int)((float)num * 1.5f);
+							num = (int)(num * 1.5f);
 						Actor.GetPart<Combat>().Health -= num;
 					}
 				}
@@ -340,7 +340,7 @@ namespace QualeVel.Parts
 				foreach (Actor Actor in FireReceivers) {
 					int num = Rules.Random (4, 6);
 					if (Player.HasPart ("AccessorymodHelmOfFlames"))
-						num = (int)((float)num * 1.5f);
+						num = (int)(num * 1.5f);
 					if (!Actor.IsPlayer()) {
 						Actor.GetPart<Combat>().Health -= num;
 					}
@@ -594,7 +594,7 @@ namespace QualeVel.Parts
 					if (!Actor.HasTag ("FireImmune") && !Actor.IsPlayer()) {
 						int num = Rules.Random (4, 6);
 						if (!Actor.IsPlayer() && Player.HasPart ("AccessorymodHelmOfFlames"))
-							num = (int)((float)num * 1.5f);
+							num = (int)(num * 1.5f);
 						Actor.GetPart<Combat>().Health -= num;
 					}
 				}

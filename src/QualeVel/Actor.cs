@@ -347,7 +347,7 @@ namespace QualeVel
 			{
 				if (this.WaitUntilDelegate())
 				{
-					this.WaitUntilDelegate = (Func<bool>)null;
+					this.WaitUntilDelegate = null;
 					return false;
 				}
 				return true;
@@ -365,7 +365,7 @@ namespace QualeVel
 			{
 				if (this.WaitUntilDelegate())
 				{
-					this.WaitUntilDelegate = (Func<bool>)null;
+					this.WaitUntilDelegate = null;
 				}
 				else
 				{
@@ -380,7 +380,7 @@ namespace QualeVel
 
 		public bool AllowedToAct()
 		{
-			if (this.IsPlayer() && (double)this.DelayInput > 0.0)
+			if (this.IsPlayer() && DelayInput > 0.0)
 				return false;
 			if (this.WaitUntilDelegate != null)
 				return false;
@@ -610,7 +610,7 @@ namespace QualeVel
 		public static Dictionary<string, SpriterAnimationBone.ImageRemapEntry> ParseImageRemap(string Remap)
 		{
 			if (string.IsNullOrEmpty(Remap))
-				return (Dictionary<string, SpriterAnimationBone.ImageRemapEntry>)null;
+				return null;
 			Dictionary<string, SpriterAnimationBone.ImageRemapEntry> Result = null;
 			foreach (string itp in Remap.Split(new char[]
 			{
@@ -682,14 +682,14 @@ namespace QualeVel
 			try
 			{
 				Action del = this.AfterDelegate;
-				this.AfterDelegate = (Action)null;
+				this.AfterDelegate = null;
 				if (del != null)
 					del();
 			}
 			catch (Exception ex)
 			{
 				Debug.LogError("Error executing After delegate: " + ex.ToString());
-				this.AfterDelegate = (Action)null;
+				this.AfterDelegate = null;
 			}
 		}
 
@@ -706,12 +706,12 @@ namespace QualeVel
 		{ //Updates all of the objects information, like delayinput
 			if (this.bDestroyed)
 				return;
-			if ((double)this.DelayInput > 0.0) //Handle delayed input
+			if (DelayInput > 0.0) //Handle delayed input
 				this.DelayInput -= Time.deltaTime;
-			if ((double)this.AfterWait > 0.0) //Handle the delay of After
+			if (AfterWait > 0.0) //Handle the delay of After
 			{
 				this.AfterWait -= Time.deltaTime;
-				if ((double)this.AfterWait <= 0.0)
+				if (AfterWait <= 0.0)
 					this.ExecuteAfterDelegate();
 			}
 			for (int i = 0; i < Parts.Count; i++)
@@ -906,15 +906,15 @@ namespace QualeVel
 
 		public Actor TakeObject(Actor GO)
 		{
-			this.FireEvent(new ActorEvent("CommandTakeObject", "Object", (object)GO));
+			this.FireEvent(new ActorEvent("CommandTakeObject", "Object", GO));
 			return GO;
 		}
 
 		public void ForceApplyEffect(Effect E)
 		{
 			ActorEvent Event = new ActorEvent("ApplyEffect");
-			Event.AddParameter("Effect", (object)E);
-			Event.AddParameter("Owner", (object)null);
+			Event.AddParameter("Effect", E);
+			Event.AddParameter("Owner", null);
 			this.FireEvent(Event, false);
 			E.Object = this;
 			if (!this.FireEvent("ForceApplyEffect") || !E.Apply(this))
@@ -938,12 +938,12 @@ namespace QualeVel
 			{
 				if (this.Effects[index2].DisplayName == "Shielded") 
 				{
-					this.Effects[index2].Object.pPhysics.Skeleton.NamedBones["ShieldWall"].Offset = new Vector3((float)(StartX + 40 * Slot), 78f, -100f);
+					this.Effects[index2].Object.pPhysics.Skeleton.NamedBones["ShieldWall"].Offset = new Vector3(StartX + 40 * Slot, 78f, -100f);
 				}
 				if (this.Effects[index2].Object.pPhysics.Skeleton.HasNamedBone("Effect" + this.Effects[index2].nEffect))
 				{ //Sets them next to each other
-					this.Effects[index2].Object.pPhysics.Skeleton.NamedBones["Effect" + this.Effects[index2].nEffect].Offset = new Vector3((float)(StartX + 40 * Slot), 63f, -100f);
-					this.Effects[index2].Object.pPhysics.Skeleton.NamedBones["EffectText" + this.Effects[index2].nEffect].Offset = new Vector3((float)(12 + StartX + 40 * Slot), 62f, -102f); //Sets the font too
+					this.Effects[index2].Object.pPhysics.Skeleton.NamedBones["Effect" + this.Effects[index2].nEffect].Offset = new Vector3(StartX + 40 * Slot, 63f, -100f);
+					this.Effects[index2].Object.pPhysics.Skeleton.NamedBones["EffectText" + this.Effects[index2].nEffect].Offset = new Vector3(12 + StartX + 40 * Slot, 62f, -102f); //Sets the font too
 					++Slot;
 				}
 			}
@@ -952,7 +952,7 @@ namespace QualeVel
 		public bool ApplyEffect(Effect E)
 		{
 			ActorEvent Event = new ActorEvent("ApplyEffect");
-			Event.AddParameter("Effect", (object)E);
+			Event.AddParameter("Effect", E);
 			if (this.FireEvent(Event, false))
 			{
 				E.Object = this;
@@ -968,30 +968,30 @@ namespace QualeVel
 						if (string.IsNullOrEmpty(E.Icon) && !E.bForceDuration)
 						{
 							AdventureController.Controller.Views["Dungeon"].AddControl("Effect" 
-                                                                                       + (object)nEffect, new ViewImage(E.Image, exPlane.Anchor.TopRight, ViewControlAnchor.TopLeft, 
-                                                                                                                           new Vector3((float)(450 + 64 * (nEffect - 1) + 80), -40f, -100f), false, 1f, null, false));
+                                                                                       + nEffect, new ViewImage(E.Image, exPlane.Anchor.TopRight, ViewControlAnchor.TopLeft, 
+                                                                                                                           new Vector3(450 + 64 * (nEffect - 1) + 80, -40f, -100f), false, 1f, null, false));
 							AdventureController.Controller.Views["Dungeon"]["Effect"
-                                                                            + (object)nEffect].AddElement("Text", AssetManager.SmallFontInstance, true);
+                                                                            + nEffect].AddElement("Text", AssetManager.SmallFontInstance, true);
 							AdventureController.Controller.Views["Dungeon"]["Effect"
-                                                                            + (object)nEffect].Elements["Text"].transform.parent = AdventureController.Controller.Views["Dungeon"]["Effect"
-                                                                                                                                                                               + (object)nEffect].Elements["ButtonFace"].transform;
+                                                                            + nEffect].Elements["Text"].transform.parent = AdventureController.Controller.Views["Dungeon"]["Effect"
+                                                                                                                                                                               + nEffect].Elements["ButtonFace"].transform;
 							AdventureController.Controller.Views["Dungeon"]["Effect" 
-                                                                            + (object)nEffect].Elements["Text"].transform.localPosition = new Vector3(-45f, -45f, -101f);
+                                                                            + nEffect].Elements["Text"].transform.localPosition = new Vector3(-45f, -45f, -101f);
 							AdventureController.Controller.Views["Dungeon"]["Effect" 
-                                                                            + (object)nEffect].Elements["Text"].GetComponent<exSpriteFont>().text = E.Duration.ToString();
+                                                                            + nEffect].Elements["Text"].GetComponent<exSpriteFont>().text = E.Duration.ToString();
 							if (AdventureController.Controller.Views.CurrentView.ViewID == "Dungeon")
 								AdventureController.Controller.Views["Dungeon"]["Effect" 
-                                                                                + (object)nEffect].Enable();
+                                                                                + nEffect].Enable();
 							AdventureController.Controller.Views["Dungeon"].InternalLayout(false);
 						}
 						else
 						{//Number Text
 							if (E.Icon == null)
 								E.Icon = "BaseAtlas1,Blank";
-							E.Object.pPhysics.Skeleton.AddNamedBone("Effect" + (object)nEffect, SpriteManager.Instance.CreateSprite(E.Icon), true).Offset = new Vector3((float)(nEffect * 16 - 1), 63f, -100f);
-							E.Object.pPhysics.Skeleton.AddNamedBone("EffectText" + (object)nEffect, AssetManager.TinyFontInstance, true).Offset = new Vector3((float)(12 + (nEffect * 16 - 1)), 62f, -102f);
-							E.Object.pPhysics.Skeleton.NamedBones["EffectText" + (object)nEffect].BoneObject.GetComponent<exSpriteFont>().text = E.Duration.ToString();
-							E.Object.pPhysics.Skeleton.NamedBones["EffectText" + (object)nEffect].BoneObject.GetComponent<exSpriteFont>().ppfScale = new Vector2(0.9f, 0.9f);
+							E.Object.pPhysics.Skeleton.AddNamedBone("Effect" + nEffect, SpriteManager.Instance.CreateSprite(E.Icon), true).Offset = new Vector3(nEffect * 16 - 1, 63f, -100f);
+							E.Object.pPhysics.Skeleton.AddNamedBone("EffectText" + nEffect, AssetManager.TinyFontInstance, true).Offset = new Vector3(12 + (nEffect * 16 - 1), 62f, -102f);
+							E.Object.pPhysics.Skeleton.NamedBones["EffectText" + nEffect].BoneObject.GetComponent<exSpriteFont>().text = E.Duration.ToString();
+							E.Object.pPhysics.Skeleton.NamedBones["EffectText" + nEffect].BoneObject.GetComponent<exSpriteFont>().ppfScale = new Vector2(0.9f, 0.9f);
 							this.RepositionEffects();
 						}
 					}
@@ -1010,8 +1010,8 @@ namespace QualeVel
 							go.GetComponent<Renderer>().enabled = false;
 					}
 					ActorEvent SplitEvent = new ActorEvent("SplitStack"); 
-					SplitEvent.AddParameter("Number", (object)1);
-					SplitEvent.AddParameter("NoRemove", (object)true);
+					SplitEvent.AddParameter("Number", 1);
+					SplitEvent.AddParameter("NoRemove", true);
 					this.FireEvent(SplitEvent, false);
 					return true;
 				}
@@ -1022,7 +1022,7 @@ namespace QualeVel
 		public void RemoveEffect(Effect E) 
 		{
 			ActorEvent Event = new ActorEvent("RemoveEffect");
-			Event.AddParameter("Effect", (object)E);
+			Event.AddParameter("Effect", E);
 			this.FireEvent(Event, false);
 			if (Event.bCancelled)
 				return;
@@ -1033,23 +1033,23 @@ namespace QualeVel
 			E.Object = null;
 			if (E.OverlayObject != null)
 			{
-				UnityEngine.Object.Destroy((UnityEngine.Object)E.OverlayObject);
+				UnityEngine.Object.Destroy(E.OverlayObject);
 				E.OverlayObject = null;
 			}
 			if (E.nEffect == -1)
 				return;
 			if (string.IsNullOrEmpty(E.Icon) && !E.bForceDuration)
-				AdventureController.Controller.Views["Dungeon"].DestroyControl("Effect" + (object)E.nEffect);
+				AdventureController.Controller.Views["Dungeon"].DestroyControl("Effect" + E.nEffect);
 			else
 			{
-				Val.pPhysics.Skeleton.DestroyNamedBone("Effect" + (object)E.nEffect);
-				Val.pPhysics.Skeleton.DestroyNamedBone("EffectText" + (object)E.nEffect);
+				Val.pPhysics.Skeleton.DestroyNamedBone("Effect" + E.nEffect);
+				Val.pPhysics.Skeleton.DestroyNamedBone("EffectText" + E.nEffect);
 			}
 		}
 
 		public void RemoveEffect(string Ef) //As suggested by name, removes an effect item, ie, Dehydrated or Heart Arrow
 		{
-			Effect effect = (Effect)null;
+			Effect effect = null;
 			string str = Ef.ToUpper();
 			foreach (Effect E in this.Effects)
 			{
@@ -1066,12 +1066,12 @@ namespace QualeVel
 
 		public float CellDistanceTo(int x, int y) //Determine how far something is from a location
 		{
-			return Vector2.Distance(new Vector2((float)x, (float)y), new Vector2((float)this.CurrentCell.x, (float)this.CurrentCell.y));
+			return Vector2.Distance(new Vector2(x, y), new Vector2(CurrentCell.x, CurrentCell.y));
 		}
 
 		public int CellDistanceTo(Actor A)
 		{
-			return (int)Vector2.Distance(new Vector2((float)A.CurrentCell.x, (float)A.CurrentCell.y), new Vector2((float)this.CurrentCell.x, (float)this.CurrentCell.y));
+			return (int)Vector2.Distance(new Vector2(A.CurrentCell.x, A.CurrentCell.y), new Vector2(CurrentCell.x, CurrentCell.y));
 		}
 
 		public float DistanceTo(Actor A) //Gets how far away another actor is
@@ -1325,10 +1325,10 @@ namespace QualeVel
 				if (E.Duration > 0 && this.IsPlayer() && E.nEffect > 0)
 				{
 					if (string.IsNullOrEmpty(E.Icon) && !E.bForceDuration)
-						AdventureController.Controller.Views["Dungeon"]["Effect" + (object)E.nEffect].Elements["Text"].GetComponent<exSpriteFont>().text =
+						AdventureController.Controller.Views["Dungeon"]["Effect" + E.nEffect].Elements["Text"].GetComponent<exSpriteFont>().text =
 							E.Duration.ToString();
 					else
-						AdventureController.Controller.Player.pPhysics.Skeleton.NamedBones["EffectText" + (object)E.nEffect].BoneObject.GetComponent<exSpriteFont>().text = E.Duration.ToString();
+						AdventureController.Controller.Player.pPhysics.Skeleton.NamedBones["EffectText" + E.nEffect].BoneObject.GetComponent<exSpriteFont>().text = E.Duration.ToString();
 				}
 			}
 		}
@@ -1345,10 +1345,10 @@ namespace QualeVel
 				if (E.Duration > 0 && this.IsPlayer() && E.nEffect > 0) //Updates the player's effect UI object if needed
 				{
 					if (string.IsNullOrEmpty(E.Icon) && !E.bForceDuration)
-						AdventureController.Controller.Views["Dungeon"]["Effect" + (object)E.nEffect].Elements["Text"].GetComponent<exSpriteFont>().text =
+						AdventureController.Controller.Views["Dungeon"]["Effect" + E.nEffect].Elements["Text"].GetComponent<exSpriteFont>().text =
 							E.Duration.ToString();
 					else
-						AdventureController.Controller.Player.pPhysics.Skeleton.NamedBones["EffectText" + (object)E.nEffect].BoneObject.GetComponent<exSpriteFont>().text = E.Duration.ToString();
+						AdventureController.Controller.Player.pPhysics.Skeleton.NamedBones["EffectText" + E.nEffect].BoneObject.GetComponent<exSpriteFont>().text = E.Duration.ToString();
 				}
 			}
 			this.CleanEffects();
@@ -1378,7 +1378,7 @@ namespace QualeVel
 			{ //Cleans up an object that dies
 				if (E.HasParameter("Obliterate"))
 				{
-					this.FireEvent(new ActorEvent("OnDestroyObject", "Obliterate", (object)true));
+					this.FireEvent(new ActorEvent("OnDestroyObject", "Obliterate", true));
 					return true;
 				}
 				else if (!this.IsPlayer()
@@ -1673,8 +1673,8 @@ namespace QualeVel
 				foreach (Bone bone in this.pPhysics.Skeleton.NamedBones.Values)
 					bone.Destroy();
 			}
-			GameObject.Destroy((UnityEngine.Object)this.GO);
-			this.GO = (GameObject)null;
+			GameObject.Destroy(GO);
+			this.GO = null;
 			this.bDestroyed = true;
 		}
 	}

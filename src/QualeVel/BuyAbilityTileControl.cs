@@ -40,7 +40,7 @@ namespace QualeVel
 				{
 					_WhiteBoxPrefab = Resources.Load("Prefabs/WhiteBoxBorderPrefab") as GameObject;		
 				}
-				return GameObject.Instantiate(_WhiteBoxPrefab) as GameObject;			
+				return GameObject.Instantiate(_WhiteBoxPrefab);			
 			}
 		}		
 		
@@ -52,7 +52,7 @@ namespace QualeVel
 				{
 					_Ability3BorderPrefab = Resources.Load("Prefabs/AbilityBorder3Prefab") as GameObject;		
 				}
-				return GameObject.Instantiate(_Ability3BorderPrefab) as GameObject;			
+				return GameObject.Instantiate(_Ability3BorderPrefab);			
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace QualeVel
 				{
 					Ability2BorderPrefab = Resources.Load("Prefabs/AbilityBorder2Prefab") as GameObject;		
 				}
-				return GameObject.Instantiate(Ability2BorderPrefab) as GameObject;			
+				return GameObject.Instantiate(Ability2BorderPrefab);			
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace QualeVel
 				{
 					Ability1BorderPrefab = Resources.Load("Prefabs/AbilityBorder1Prefab") as GameObject;		
 				}
-				return GameObject.Instantiate(Ability1BorderPrefab) as GameObject;			
+				return GameObject.Instantiate(Ability1BorderPrefab);			
 			}
 		}
 		

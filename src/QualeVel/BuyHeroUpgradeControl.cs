@@ -48,7 +48,7 @@ namespace QualeVel
 				{
 					_WhiteBoxPrefab = Resources.Load("Prefabs/WhiteBoxBorderPrefab") as GameObject;		
 				}
-				return GameObject.Instantiate(_WhiteBoxPrefab) as GameObject;			
+				return GameObject.Instantiate(_WhiteBoxPrefab);			
 			}
 		}		
 		
@@ -60,7 +60,7 @@ namespace QualeVel
 				{
 					_Ability3BorderPrefab = Resources.Load("Prefabs/AbilityBorder3Prefab") as GameObject;		
 				}
-				return GameObject.Instantiate(_Ability3BorderPrefab) as GameObject;			
+				return GameObject.Instantiate(_Ability3BorderPrefab);			
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace QualeVel
 				{
 					Ability2BorderPrefab = Resources.Load("Prefabs/AbilityBorder2Prefab") as GameObject;		
 				}
-				return GameObject.Instantiate(Ability2BorderPrefab) as GameObject;			
+				return GameObject.Instantiate(Ability2BorderPrefab);			
 			}
 		}
 
@@ -84,7 +84,7 @@ namespace QualeVel
 				{
 					Ability1BorderPrefab = Resources.Load("Prefabs/AbilityBorder1Prefab") as GameObject;		
 				}
-				return GameObject.Instantiate(Ability1BorderPrefab) as GameObject;			
+				return GameObject.Instantiate(Ability1BorderPrefab);			
 			}
 		}
 		
@@ -96,7 +96,7 @@ namespace QualeVel
 				{
 					UpgradeBorderPrefab = Resources.Load("Prefabs/UpgradeBorderPrefab") as GameObject;		
 				}
-				return GameObject.Instantiate(UpgradeBorderPrefab) as GameObject;			
+				return GameObject.Instantiate(UpgradeBorderPrefab);			
 			}
 		}		
 
@@ -190,7 +190,7 @@ namespace QualeVel
 				ViewControlAnchor.TopLeft, new Vector3(150.0f, 0.0f, -1.0f),
 				string.Empty, 506.0f, Height));
 
-			(this["PowerDescriptionBackground"].Elements["Image"] as GameObject).name = "!!!!BORDER";
+			this["PowerDescriptionBackground"].Elements["Image"].name = "!!!!BORDER";
 
 			base.Create();
 		}	

@@ -62,7 +62,7 @@ public class DumbSprite:UnityEngine.MonoBehaviour {
             Height=meshRenderer.material.mainTexture.height;
 
             float OffsetX=0.5f;
-            float OffsetY=0.5f-(float)Height/2f;
+            float OffsetY=0.5f- Height / 2f;
 
             mesh.name="a mesh!";
             mesh.vertices=new UnityEngine.Vector3[] {

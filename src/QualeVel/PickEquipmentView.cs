@@ -53,7 +53,7 @@ namespace QualeVel
 			Controls["ClassPanel"].Anchor = ViewControlAnchor.TopLeft;
 			Controls["ClassPanel"].Position = new Vector3(0, 0, 0);
 			Controls["ClassPanel"].Offset = new Vector3(0, 0, 0);
-			Controls["ClassPanel"].Width = (float) orthoWidth;
+			Controls["ClassPanel"].Width = orthoWidth;
 			Controls["ClassPanel"].Height = 400;
 
 			AddControl("AdventureButton", new ViewGenericButton("Begin Adventure!", 400, 100, ViewControlAnchor.BotCenter, new Vector3(0, 40, -650f), "Command-Adventure"));

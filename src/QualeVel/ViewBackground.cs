@@ -45,8 +45,8 @@ namespace QualeVel
 			
 			if (Elements["ButtonFace"].GetComponent<exSprite>() != null)
 			{
-				Elements["ButtonFace"].GetComponent<exSprite>().width = (int)Screen.width;
-				Elements["ButtonFace"].GetComponent<exSprite>().height = (int)Screen.height;
+				Elements["ButtonFace"].GetComponent<exSprite>().width = Screen.width;
+				Elements["ButtonFace"].GetComponent<exSprite>().height = Screen.height;
 			}
 			
 			this.Elements["ButtonFace"].name = "___back";

@@ -23,7 +23,7 @@ namespace QualeVel
 			AddControl("FooterLeft", new ViewImage("AdventureUIAtlas1,screen_bottom_bg_corner", ViewControlAnchor.BotLeft, new Vector3(0f, 0f, -10f), 1f, false));
 			((ViewImage)this["FooterLeft"]).Sprite.HFlip();
 			AddControl("FooterMid", new ViewImage("AdventureUIAtlas1,screen_bottom_bg_middle", ViewControlAnchor.BotCenter, new Vector3(0f, 0f, -10f), 1f, false));
-			((ViewImage)this["FooterMid"]).Sprite.width = (float)Screen.width - 44f * AdventureController.Controller.GetOnePix().x;
+			((ViewImage)this["FooterMid"]).Sprite.width = Screen.width - 44f * AdventureController.Controller.GetOnePix().x;
 			AddControl("FooterRight", new ViewImage("AdventureUIAtlas1,screen_bottom_bg_corner", ViewControlAnchor.BotRight, new Vector3(0f, 0f, -10f), 1f, false));
 			int num = 1;
 			foreach (string text in AdventureController.Controller.AwardsCollected)
@@ -70,7 +70,7 @@ namespace QualeVel
 				return;
 			}
 			float num = ViewManager.Manager.Camera.GetComponent<Camera>().orthographicSize * 2f;
-			float width = num * (float)Screen.width / (float)Screen.height;
+			float width = num * Screen.width / Screen.height;
 			((ViewImage)this["FooterMid"]).Sprite.width = width - 44f;
 			if (((ViewPanel)this["TilePanel"]).BeingScrolled || !this.bForceScroll)
 			{

@@ -255,7 +255,7 @@ namespace QualeVel
                 {
                     foreach (QualeVel.Cell C in Player.CurrentCell.GetAdjacentCells(5, false))
                     {
-                        C.PlayOneoffAnimation("spells/groundice", (float)Rules.Random(10, 100) / 100f, new Vector3(0, 0, -50), null, false);
+                        C.PlayOneoffAnimation("spells/groundice", Rules.Random(10, 100) / 100f, new Vector3(0, 0, -50), null, false);
                         if (C.CombatObject != null && !C.CombatObject.IsPlayer())
                         {
                             C.CombatObject.ApplyEffect(new QualeVel.Parts.Frozen(11));

@@ -1186,11 +1186,11 @@ public static class Rules
 	{
 		if (Score >= 16)
 		{
-			return (int)Math.Floor((float)(Score - 16) / 2.0f);
+			return (int)Math.Floor((Score - 16) / 2.0f);
 		}
 		else
 		{
-			return (int)Math.Floor((float)(Score - 16) / 2.0f);
+			return (int)Math.Floor((Score - 16) / 2.0f);
 		}
 	}
 
@@ -1480,7 +1480,7 @@ public static class Rules
 		{
 			if (item != null && ActorFactory.Factory.Blueprints.ContainsKey(item))
 			{
-				ActorBlueprint bp = (ActorBlueprint)ActorFactory.Factory.Blueprints[item];
+				ActorBlueprint bp = ActorFactory.Factory.Blueprints[item];
 				if (bp.HasTag("Class") && bp.GetTag("Class", string.Empty) != "*" && !bp.GetTag("Class", string.Empty).Contains(ClassFilter))
 					continue;
 

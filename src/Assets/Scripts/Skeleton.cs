@@ -275,7 +275,7 @@ namespace QualeVel
 						{
 							','
 						});
-						this.StatusOffset = new Vector3((float)Convert.ToInt32(array[0]), (float)Convert.ToInt32(array[1]), (float)Convert.ToInt32(array[2]));
+						this.StatusOffset = new Vector3(Convert.ToInt32(array[0]), Convert.ToInt32(array[1]), Convert.ToInt32(array[2]));
 					}
 					else
 					{

@@ -15,11 +15,11 @@ namespace QualeVel
 			
 			if (SmallFontQueue.Count > 0) {
 				
-				NewGameObject = (GameObject) SmallFontQueue.Dequeue();
+				NewGameObject = SmallFontQueue.Dequeue();
 				
 			} else {
 				
-				NewGameObject = (GameObject) AssetManager.SmallFontInstance;
+				NewGameObject = AssetManager.SmallFontInstance;
 				
 				NewGameObject.AddComponent<FontPoolTemporary>();
 				

@@ -160,7 +160,7 @@ namespace QualeVel
                 Wall.Destroy();
                 After();
             });
-            Wall.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3((float)Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
+            Wall.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3(Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
 
             (Wall.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone).ImageRemap = AssetManager.GetCurtainRemap();
             Actor Wall2 = ActorFactory.CreateActor("FreezeIdleObject");
@@ -169,7 +169,7 @@ namespace QualeVel
             Wall2.PlaySpriterAnimation(AssetManager.GetCurtainCloseAnimation(), () => {
                 Wall2.Destroy();
             });
-            Wall2.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3((float)Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
+            Wall2.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3(Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
 
             (Wall2.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone).ImageRemap = AssetManager.GetCurtainRemap();
         }
@@ -183,7 +183,7 @@ namespace QualeVel
                 Wall.Destroy();
             });
             (Wall.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone).Delay = Delay;
-            Wall.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3((float)Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
+            Wall.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3(Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
             (Wall.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone).ImageRemap = AssetManager.GetCurtainRemap();
             Actor Wall2 = ActorFactory.CreateActor("FreezeIdleObject");
             Wall2.pPhysics.Position = GameObject.Find("_UICamera").transform.position + new Vector3(0.0f, 2.0f, 1.0f);
@@ -192,7 +192,7 @@ namespace QualeVel
                 Wall2.Destroy();
             });
             (Wall2.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone).Delay = Delay;
-            Wall2.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3((float)Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
+            Wall2.pPhysics.Skeleton.Bones[0].BoneObject.transform.localScale = new Vector3(Screen.width / (float)Screen.height / 1.3333334f, 1.0f, 1.0f);
             (Wall2.pPhysics.Skeleton.Bones[0] as SpriterAnimationBone).ImageRemap = AssetManager.GetCurtainRemap();
         }
 

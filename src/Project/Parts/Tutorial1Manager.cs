@@ -402,7 +402,7 @@ namespace QualeVel.Parts {
         }
 
         public void NextStage() {
-            Stage = (Tutorial1Stage)(Stage+1);
+            Stage = Stage + 1;
             Update();
         }
 

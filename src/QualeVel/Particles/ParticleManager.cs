@@ -29,7 +29,7 @@ public class ParticleManager {
             Instance.ParticlePool[i]=new Particle();
 
             // create sprite
-            Instance.ParticlePool[i].Sprite=UnityEngine.GameObject.Instantiate(SpriteManager.Instance.SpritePrefab) as UnityEngine.GameObject;
+            Instance.ParticlePool[i].Sprite=UnityEngine.GameObject.Instantiate(SpriteManager.Instance.SpritePrefab);
             Instance.ParticlePool[i].Sprite.transform.parent=Particles.transform;
             Instance.ParticlePool[i].xSprite=Instance.ParticlePool[i].Sprite.GetComponent<exSprite>();
 
@@ -267,7 +267,7 @@ public class ParticleManager {
         Particle.Sprite.GetComponent<UnityEngine.Renderer>().enabled=true;
         Particle.DeathSound=DeathSound;
 
-        Particle.Lifespan=(float)(Rules.Random(50,100)/100f);
+        Particle.Lifespan= Rules.Random(50, 100) / 100f;
         
         Particle.vData2=Particle.vData1;
         }
@@ -367,7 +367,7 @@ public class ParticleManager {
             Particle.Sprite.GetComponent<exSprite>().scale=new UnityEngine.Vector2(1.0f,1.0f);
             
         Particle.Sprite.GetComponent<exSprite>().color=C;
-        float xx=(float)Rules.Random(25,100)/100f;
+        float xx= Rules.Random(25, 100) / 100f;
         Particle.Sprite.GetComponent<exSprite>().ppfScale=new UnityEngine.Vector2(xx,xx);
         if (angVariance!=0)
             angAngle+=Rules.Random(-(angVariance/2),angVariance/2);

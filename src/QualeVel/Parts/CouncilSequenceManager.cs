@@ -185,7 +185,7 @@ namespace QualeVel.Parts
             FindPath fp = new FindPath();
             if (A.CurrentCell != null)
             {
-                fp.PerformPathfind2(ParentObject.CurrentCell.ParentMap, ParentObject.CurrentCell.x, ParentObject.CurrentCell.y, A.CurrentCell.x, A.CurrentCell.y, ParentObject, true, false, true, (Path)null, false);
+                fp.PerformPathfind2(ParentObject.CurrentCell.ParentMap, ParentObject.CurrentCell.x, ParentObject.CurrentCell.y, A.CurrentCell.x, A.CurrentCell.y, ParentObject, true, false, true, null, false);
                 if (fp.Directions.Count > 0)
                 {
                     (ViewManager.Manager["Dungeon"] as ViewDungeon).GlowDirection(fp.Directions[0]);

@@ -147,7 +147,7 @@ namespace QualeVel.Parts
                 this.ParentObject.FireEvent("Thinking");
                 if (this.NextThought <= 0f)
                 {
-                    this.NextThought = (float)Rules.Random(45, 70);
+                    this.NextThought = Rules.Random(45, 70);
                     if (Rules.Random(1, 15) < 3 || (this.ParentObject.HasTag("AlwaysThink") && Rules.GetGamestateInt("Think_" + this.ParentObject.Blueprint, 0) == 0))
                     {
                         this.Think("Hey");
@@ -273,9 +273,9 @@ namespace QualeVel.Parts
                         {
                             num3 = Convert.ToInt32(tag4);
                         }
-                        if (Vector3.Distance(this.DestinationCell.Center + new Vector3(num2, (float)num, (float)num3), this.ParentObject.pPhysics.Position) > 4f)
+                        if (Vector3.Distance(this.DestinationCell.Center + new Vector3(num2, num, num3), this.ParentObject.pPhysics.Position) > 4f)
                         {
-                            this.ParentObject.pPhysics.Position = Vector3.MoveTowards(this.ParentObject.pPhysics.Position, this.DestinationCell.Center + new Vector3(num2, (float)num, (float)num3), this.WalkSpeed * Time.deltaTime);
+                            this.ParentObject.pPhysics.Position = Vector3.MoveTowards(this.ParentObject.pPhysics.Position, this.DestinationCell.Center + new Vector3(num2, num, num3), this.WalkSpeed * Time.deltaTime);
                             if (!this.bWalking)
                             {
                                 this.bWalking = true;
@@ -285,10 +285,10 @@ namespace QualeVel.Parts
                         }
                         else
                         {
-                            this.ParentObject.CurrentCell = (TownCell)this.DestinationCell;
+                            this.ParentObject.CurrentCell = DestinationCell;
                             this.DestinationCell = null;
                             this.ParentObject.pPhysics.Skeleton.PlaySpriterTagAnimation("Animation_Idle", null);
-                            this.WaitTime = (float)Rules.Random(0, 4);
+                            this.WaitTime = Rules.Random(0, 4);
                             this.bWalking = false;
                         }
                     }

@@ -588,7 +588,7 @@ namespace QualeVel
 						{
 							','
 						});
-						offset += new Vector3((float)Convert.ToInt32(array2[0]), (float)Convert.ToInt32(array2[1]), (float)Convert.ToInt32(array2[2]));
+						offset += new Vector3(Convert.ToInt32(array2[0]), Convert.ToInt32(array2[1]), Convert.ToInt32(array2[2]));
 						scale = Convert.ToSingle(blueprint.GetTag("DecorationBubbleScale", "1"), NumberFormatInfo.InvariantInfo);
 						
 						DecorationList.Add(new DecorationEntry(blueprint.GetTag("Image_Default", string.Empty), blueprint.Name, blueprint.Name, offset, scale));
@@ -657,7 +657,7 @@ namespace QualeVel
 						{
 							','
 						});
-						offset += new Vector3((float)Convert.ToInt32(array2[0]), (float)Convert.ToInt32(array2[1]), (float)Convert.ToInt32(array2[2]));
+						offset += new Vector3(Convert.ToInt32(array2[0]), Convert.ToInt32(array2[1]), Convert.ToInt32(array2[2]));
 						scale = Convert.ToSingle(blueprint.GetTag("DecorationBubbleScale", "1"), NumberFormatInfo.InvariantInfo);
 						
 						DecorationList.Add(new DecorationEntry(blueprint.GetTag("Image_Default", string.Empty), blueprint.Name, blueprint.Name, offset, scale));

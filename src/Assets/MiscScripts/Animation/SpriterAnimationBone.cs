@@ -383,14 +383,14 @@ public class SpriterAnimationBone : Bone
 			}
 		}
 		
-		for (int i = 0; i < (int)Objects.Count; i++)
+		for (int i = 0; i < Objects.Count; i++)
 		{
 			if (!Objects[i].GetComponent<Renderer>().enabled)
 				continue;
 			
 			SpriterObjectRef Object = null;
 			
-			if (Animation.MainlineKeys[CurrentFrame].ObjectRefs.TryGetValue((int)i, out Object))
+			if (Animation.MainlineKeys[CurrentFrame].ObjectRefs.TryGetValue(i, out Object))
 			{
 				
 				if (!Animation.Timelines.ContainsKey(Object.Timeline))
@@ -412,7 +412,7 @@ public class SpriterAnimationBone : Bone
 					WrappedArounded = true;
 				}
 	
-				exSprite Sprite = Objects[(int)i].GetComponent<exSprite>();
+				exSprite Sprite = Objects[i].GetComponent<exSprite>();
 				
 				SpriterKey ChildKeyStruct = Animation.Timelines[Object.Timeline].Keys[ChildKey];               
 				SpriterKey ChildNextKeyStruct = Animation.Timelines[Object.Timeline].Keys[ObjectNextKey[i]];                                
@@ -446,10 +446,10 @@ public class SpriterAnimationBone : Bone
 					Opacity = ParentObject.pPhysics.Opacity;
 				
 				
-				float Angle = (float)ChildKeyStruct.Objects[0].Angle == (float)ChildNextKeyStruct.Objects[0].Angle  ? ChildKeyStruct.Objects[0].Angle : Mathf.LerpAngle(ChildKeyStruct.Objects[0].Angle, ChildNextKeyStruct.Objects[0].Angle, PercentComplete);
+				float Angle = ChildKeyStruct.Objects[0].Angle == ChildNextKeyStruct.Objects[0].Angle ? ChildKeyStruct.Objects[0].Angle : Mathf.LerpAngle(ChildKeyStruct.Objects[0].Angle, ChildNextKeyStruct.Objects[0].Angle, PercentComplete);
 				
 				Vector3 Position = ChildKeyStruct.Objects[0].Position != ChildNextKeyStruct.Objects[0].Position ? Vector2.Lerp(ChildKeyStruct.Objects[0].Position, ChildNextKeyStruct.Objects[0].Position, PercentComplete) : ChildKeyStruct.Objects[0].Position;
-				Objects[(int)i].transform.rotation = Quaternion.identity;
+				Objects[i].transform.rotation = Quaternion.identity;
 				if (Object.Parent != -1)
 				{
 					SpriterBone ParentBone = Bones[Object.Parent];
@@ -463,24 +463,24 @@ public class SpriterAnimationBone : Bone
 					SpriterObject ChildObject = Animation.Timelines[Object.Timeline].Keys[Object.Key].Objects[0];
 					float PivotOffsetX = ChildObject.PivotTimesSize.x;
 					float PivotOffsetY = ChildObject.PivotTimesSize.y;
-					Objects[(int)i].transform.localPosition = (new Vector3(FinalPos.x - PivotOffsetX, FinalPos.y - PivotOffsetY, 0));
+					Objects[i].transform.localPosition = (new Vector3(FinalPos.x - PivotOffsetX, FinalPos.y - PivotOffsetY, 0));
 					if ((Angle + Bones[Object.Parent].Angle) != 0)
 					{
-						Objects[(int)i].transform.RotateAround(Objects[(int)i].transform.position + new Vector3(PivotOffsetX * BoneObject.transform.localScale.x, PivotOffsetY * BoneObject.transform.localScale.x), new Vector3(0,0,1.0f),  (Angle + ParentBone.Angle));
+						Objects[i].transform.RotateAround(Objects[i].transform.position + new Vector3(PivotOffsetX * BoneObject.transform.localScale.x, PivotOffsetY * BoneObject.transform.localScale.x), new Vector3(0,0,1.0f),  (Angle + ParentBone.Angle));
 					}
 				}
 				else
 				{
-					Objects[(int)i].transform.localPosition = (new Vector3((-PivotX + Position.x), (-PivotY + Position.y), 0));
+					Objects[i].transform.localPosition = (new Vector3((-PivotX + Position.x), (-PivotY + Position.y), 0));
 					if (Angle != 0)
 					{
-						Objects[(int)i].transform.RotateAround(Objects[(int)i].transform.position + new Vector3(PivotX * BoneObject.transform.localScale.x, PivotY * BoneObject.transform.localScale.x), new Vector3(0,0,1.0f),  (Angle));
+						Objects[i].transform.RotateAround(Objects[i].transform.position + new Vector3(PivotX * BoneObject.transform.localScale.x, PivotY * BoneObject.transform.localScale.x), new Vector3(0,0,1.0f),  (Angle));
 					}
 					
 					Sprite.scale = new Vector3(Scale.x / ImageSizeRatio[i].x, Scale.y / ImageSizeRatio[i].y, 1);
 				}
 				
-				Objects[(int)i].transform.position += new Vector3(0,0,-Object.Z * ZOffset); 
+				Objects[i].transform.position += new Vector3(0,0,-Object.Z * ZOffset); 
 				
 				Color c = Sprite.color;
 				
@@ -644,8 +644,8 @@ public class SpriterAnimationBone : Bone
 								Vector2i NormalSprite = SpriteManager.Instance.GetSpriteSize(SpriterManagerID);
 								Vector2i RemapSize = (SpriteManager.Instance.GetSpriteSize(Remap.Atlas, Remap.Sprite));
 								
-								ImageSizeRatio[i].x = (float)RemapSize.x / (float)NormalSprite.x;
-								ImageSizeRatio[i].y = (float)RemapSize.y / (float)NormalSprite.y;
+								ImageSizeRatio[i].x = RemapSize.x / (float)NormalSprite.x;
+								ImageSizeRatio[i].y = RemapSize.y / (float)NormalSprite.y;
 								
 								SpriteManager.Instance.SetSpriteCheck(Objects[i], Remap.Atlas, Remap.Sprite);
 							}

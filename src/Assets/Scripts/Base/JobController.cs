@@ -231,7 +231,7 @@ namespace QualeVel
 		public static bool TreeChop_Complete(string BuildingID)
 		{															
 			GameObject falling = 
-			GameObject.Instantiate(TownController.Instance.FindBuildingByID(BuildingID).pPhysics.Skeleton.Bones[0].BoneObject) as GameObject;
+			GameObject.Instantiate(TownController.Instance.FindBuildingByID(BuildingID).pPhysics.Skeleton.Bones[0].BoneObject);
 			SoundManager.PlaySound("treefall");
 			LeanTween.alpha(falling, 0, 2);
 			iTween.RotateTo(falling, new Vector3(0, 0, -90), 2);
@@ -300,7 +300,7 @@ namespace QualeVel
 		{
 			get
 			{
-				return 1-(float)(new DateTime(EndTime) - DateTime.Now).Ticks/(float)Duration;
+				return 1- (new DateTime(EndTime) - DateTime.Now).Ticks / (float)Duration;
 			}
 		}
 				

@@ -1592,7 +1592,7 @@ public class TownController : MonoBehaviour
 		foreach (string JobTypeID in JobController.RunningJobs.Keys) {
 			foreach (JobStatus Job in JobController.RunningJobs[JobTypeID]) {
 				if (Job.ProgressBar == null) {
-					string str = (string)Job.Properties["Building"];
+					string str = Job.Properties["Building"];
 					Actor CurrentBuilding = this.FindBuildingByID(Job.BuildingID);
 					if (CurrentBuilding != null) {
 						Job.ProgressBar = new QualeVel.Parts.JobProgressBar();

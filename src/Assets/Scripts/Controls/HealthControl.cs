@@ -90,7 +90,7 @@ namespace QualeVel
                 BarSlosh = 1.0f;
                 LastHealth = PlayerCombat.Health;
                 (this["HealthReadout"] as ViewLabel).Text = "" + PlayerCombat.Health + "/" + PlayerCombat._MaxHealth;
-                TargetPercent = (float)PlayerCombat.Health / (float)PlayerCombat._MaxHealth;
+                TargetPercent = PlayerCombat.Health / (float)PlayerCombat._MaxHealth;
             }
 
             // Update Bar

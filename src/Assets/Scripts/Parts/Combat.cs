@@ -469,7 +469,7 @@ namespace QualeVel.Parts {
                     float HealthPercentage = 1;
                     if (_MaxHealth != 0)
                     {
-                        HealthPercentage = (float)_Health / (float)_MaxHealth;
+                        HealthPercentage = _Health / (float)_MaxHealth;
                     }
                     if (HealthPercentage == 1)
                     {

@@ -18,7 +18,7 @@ namespace QualeVel.Parts
 		public override bool FireEvent (ActorEvent E)
 		{
 			if (E.ID == "ActorEnteringCell") {
-				Actor a = (Actor)E.GetParameter<Actor>("Actor");
+				Actor a = E.GetParameter<Actor>("Actor");
                 if (!a.HasTag("NoWeb"))
                 {
                     ParentObject.Destroy();

@@ -46,17 +46,17 @@ namespace QualeVel.Parts
 					
 					GameObject g = null;
 					if (HitsLeft == 3) {
-						g = (GameObject) UnityEngine.Object.Instantiate(ParentObject.pPhysics.Skeleton.NamedBones["Web3"].BoneObject);
+						g = UnityEngine.Object.Instantiate(ParentObject.pPhysics.Skeleton.NamedBones["Web3"].BoneObject);
 						ParentObject.pPhysics.Skeleton.DestroyNamedBone("Web3");		
 					}
 
 				if (HitsLeft == 2) {
-						g = (GameObject) UnityEngine.Object.Instantiate(ParentObject.pPhysics.Skeleton.NamedBones["Web1"].BoneObject);
+						g = UnityEngine.Object.Instantiate(ParentObject.pPhysics.Skeleton.NamedBones["Web1"].BoneObject);
 						ParentObject.pPhysics.Skeleton.DestroyNamedBone("Web1");		
 					}
 
 				if (HitsLeft == 1) {
-						g = (GameObject) UnityEngine.Object.Instantiate(ParentObject.pPhysics.Skeleton.NamedBones["Web2"].BoneObject);
+						g = UnityEngine.Object.Instantiate(ParentObject.pPhysics.Skeleton.NamedBones["Web2"].BoneObject);
 						ParentObject.pPhysics.Skeleton.DestroyNamedBone("Web2");		
 					}
 					

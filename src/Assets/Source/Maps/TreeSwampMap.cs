@@ -80,11 +80,11 @@ namespace QualeVel.MapMaker
             {
                 for (int y = 0; y < zHeight; y++)
                 {
-                    float xValue = (((float)x) / ((float)zWidth)) * PerlinScale * 1.5f + 
-                        Mathf.Sin((float)x);
+                    float xValue = (x / ((float)zWidth)) * PerlinScale * 1.5f + 
+                        Mathf.Sin(x);
 
-                    float yValue = (((float)y) / ((float)zHeight)) * PerlinScale +
-                        Mathf.Cos((float)x);
+                    float yValue = (y / ((float)zHeight)) * PerlinScale +
+                        Mathf.Cos(x);
 
                     float v = Mathf.PerlinNoise(xValue, yValue);
 

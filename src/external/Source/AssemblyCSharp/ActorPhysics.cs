@@ -502,7 +502,7 @@ namespace QualeVel.Parts
                         foreach (Actor item in AttackList)
                         {
                             item.PlaySound("Splat");
-                            this.AttackActor(item, (string)null);
+                            this.AttackActor(item, null);
                         }
                         if (bAbilityExecuted)
                         {

@@ -160,7 +160,7 @@ namespace QualeVel
 			if (c <= 0)	// can't skip
 				return;
 			
-			if (Stage < (int)Dialog.Chat.Count - 1)
+			if (Stage < Dialog.Chat.Count - 1)
 				AdvanceStage();
 			else
 			{
@@ -222,7 +222,7 @@ namespace QualeVel
 			}
 			if (Command == "Close" || Command == "Skip")
 			{
-				if (Stage < (int)Dialog.Chat.Count-1 && Command != "Skip")
+				if (Stage < Dialog.Chat.Count - 1 && Command != "Skip")
 				{
 					AdvanceStage();
 				}

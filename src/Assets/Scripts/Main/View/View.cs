@@ -362,10 +362,10 @@ namespace QualeVel
 
 
 			int nWidthElements = (int)Mathf.Floor((W - 184 - 184) / 82);
-			float ElementWidth = (((float)W - 184 - 184) / (float)nWidthElements);
+			float ElementWidth = (((float)W - 184 - 184) / nWidthElements);
 
 			int nHeightElements = (int)Mathf.Floor((H - 184 - 184) / 100);
-			float ElementHeight = (((float)H - 184 - 184) / (float)nHeightElements);
+			float ElementHeight = (((float)H - 184 - 184) / nHeightElements);
 
 			List<string> Destroy = new List<string>();
 

@@ -66,7 +66,7 @@ namespace QualeVel
 					_WhiteItemBorderPrefab = (GameObject)Resources.Load("Images/UI/CardBackBorderPrefab");
 				}
 
-				return GameObject.Instantiate(_WhiteItemBorderPrefab) as GameObject;
+				return GameObject.Instantiate(_WhiteItemBorderPrefab);
 			}
 		}
 		
@@ -79,7 +79,7 @@ namespace QualeVel
 					_ItemBorderPrefab = (GameObject)Resources.Load("Images/UI/ItemCardBorderPrefab");
 				}
 				
-				return GameObject.Instantiate(_ItemBorderPrefab) as GameObject;
+				return GameObject.Instantiate(_ItemBorderPrefab);
 			}
 		}
 

@@ -72,7 +72,7 @@ namespace QualeVel.Parts
 			{
 				for (int j = 0; j < 4; j++)
 				{
-					float a2 = Mathf.Clamp(a + (float)Rules.Random(-5, 5) / 50f, 0f, 1f);
+					float a2 = Mathf.Clamp(a + Rules.Random(-5, 5) / 50f, 0f, 1f);
 					this.targetcolors[x + i + (y + j) * (this.QW + 1) * 4] = new Color(1f, 1f, 1f, a2);
 				}
 			}
@@ -84,7 +84,7 @@ namespace QualeVel.Parts
 			{
 				for (int j = 0; j < 4; j++)
 				{
-					float a2 = Mathf.Clamp(a + (float)Rules.Random(-5, 5) / 200f, 0f, 1f);
+					float a2 = Mathf.Clamp(a + Rules.Random(-5, 5) / 200f, 0f, 1f);
 					this.colors[x * 4 + i + (y * 4 + j) * (this.QW + 1)] = new Color(1f, 1f, 1f, a2);
 				}
 			}
@@ -141,7 +141,7 @@ namespace QualeVel.Parts
 				for(int y1 = itm.bottom; y1 <= itm.top; y1++)
 				{
 					 float dist = Vector2.Distance(Position, new Vector2(this.Verticies[x1 + y1 * (QW+1)].x,this.Verticies[x1 + y1 * (QW+1)].y));
-					 this.LightValue[x1 + y1 * (QW+1)] += (Mul * (1f - Mathf.Clamp(dist / (float)(num * 16), 0f, 1f)));
+					 this.LightValue[x1 + y1 * (QW+1)] += (Mul * (1f - Mathf.Clamp(dist / (num * 16), 0f, 1f)));
 				}
 			}
 			this.InvalidateRects.Add(itm);
@@ -346,7 +346,7 @@ namespace QualeVel.Parts
 			Debug.Log(QuadsWide+"x"+QuadsHigh);
 			
 			Vector3[] verticies;
-            desiredResult.FogObject = global::Geometry.CreatePlane2(out verticies, (int)((float)desiredResult.Size / 4f) * desiredResult.QW, (int)((float)desiredResult.Size / 4f) * desiredResult.QH, (int)(desiredResult.QW), (int)(desiredResult.QH), global::Geometry.Plane2AnchorPoint.BottomLeft, global::Geometry.Plane2Orientation.Vertical, null, false);
+            desiredResult.FogObject = global::Geometry.CreatePlane2(out verticies, (int)(desiredResult.Size / 4f) * desiredResult.QW, (int)(desiredResult.Size / 4f) * desiredResult.QH, desiredResult.QW, desiredResult.QH, global::Geometry.Plane2AnchorPoint.BottomLeft, global::Geometry.Plane2Orientation.Vertical, null, false);
 			desiredResult.FogObject.name = "__!fog";
             desiredResult.FogObject.transform.position = new Vector3(-(32f * (QuadsWide + desiredResult.Border)), -(32f * (QuadsHigh + desiredResult.Border)), ZPos);
 			if(Type == FogLayerType.FogOfWar)
@@ -360,7 +360,7 @@ namespace QualeVel.Parts
 			}
 			desiredResult.Verticies = verticies;
 
-			Material material = GameObject.Instantiate(desiredResult.FogObject.GetComponent<Renderer>().material) as Material;
+			Material material = GameObject.Instantiate(desiredResult.FogObject.GetComponent<Renderer>().material);
 			material.shader = Shader.Find("Unlit Transparent Vertex Colored");
 			material.mainTexture = Resources.Load(Image) as Texture;
 			Debug.Log("fog mat shader: "+material.shader.name);

@@ -60,12 +60,12 @@ namespace QualeVel.Parts
 				{
 					bd = 0.5f;
 				}
-				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard1", Object.CurrentCell.Center+new Vector3(0,0,-300), (float)Rules.Random(45,135), (float)Rules.Random(200,500), new Vector3(0,-800,0), 1.0f, (float)Rules.Random(1,720), 1.0f);
-				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard1", Object.CurrentCell.Center+new Vector3(0,0,-300), (float)Rules.Random(45,135), (float)Rules.Random(200,500), new Vector3(0,-800,0), 1.0f, (float)Rules.Random(1,720), 1.0f);
-				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard2", Object.CurrentCell.Center+new Vector3(0,0,-300), (float)Rules.Random(45,135), (float)Rules.Random(200,500), new Vector3(0,-800,0), 1.0f, (float)Rules.Random(1,720), 1.0f);
-				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard2", Object.CurrentCell.Center+new Vector3(0,0,-300), (float)Rules.Random(45,135), (float)Rules.Random(200,500), new Vector3(0,-800,0), 1.0f, (float)Rules.Random(1,720), 1.0f);
-				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard3", Object.CurrentCell.Center+new Vector3(0,0,-300), (float)Rules.Random(45,135), (float)Rules.Random(200,500), new Vector3(0,-800,0), 1.0f, (float)Rules.Random(1,720), 1.0f);
-				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard3", Object.CurrentCell.Center+new Vector3(0,0,-300), (float)Rules.Random(45,135), (float)Rules.Random(200,500), new Vector3(0,-800,0), 1.0f, (float)Rules.Random(1,720), 1.0f);
+				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard1", Object.CurrentCell.Center+new Vector3(0,0,-300), Rules.Random(45, 135), Rules.Random(200, 500), new Vector3(0,-800,0), 1.0f, Rules.Random(1, 720), 1.0f);
+				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard1", Object.CurrentCell.Center+new Vector3(0,0,-300), Rules.Random(45, 135), Rules.Random(200, 500), new Vector3(0,-800,0), 1.0f, Rules.Random(1, 720), 1.0f);
+				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard2", Object.CurrentCell.Center+new Vector3(0,0,-300), Rules.Random(45, 135), Rules.Random(200, 500), new Vector3(0,-800,0), 1.0f, Rules.Random(1, 720), 1.0f);
+				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard2", Object.CurrentCell.Center+new Vector3(0,0,-300), Rules.Random(45, 135), Rules.Random(200, 500), new Vector3(0,-800,0), 1.0f, Rules.Random(1, 720), 1.0f);
+				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard3", Object.CurrentCell.Center+new Vector3(0,0,-300), Rules.Random(45, 135), Rules.Random(200, 500), new Vector3(0,-800,0), 1.0f, Rules.Random(1, 720), 1.0f);
+				QualeVel.Particles.ParticleManager.AddProjectile("AdventureUIAtlas1,iceshard3", Object.CurrentCell.Center+new Vector3(0,0,-300), Rules.Random(45, 135), Rules.Random(200, 500), new Vector3(0,-800,0), 1.0f, Rules.Random(1, 720), 1.0f);
 				SoundManager.PlaySound("Shatter");
 				Object.After(bd, delegate() {
 					if(Object.IsPlayer())

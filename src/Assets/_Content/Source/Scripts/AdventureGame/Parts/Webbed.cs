@@ -27,7 +27,7 @@ namespace QualeVel.Parts
 				{
 					bd = 0.5f;
 				}
-				GameObject Overlay = UnityEngine.GameObject.Instantiate(OverlayObject) as GameObject;
+				GameObject Overlay = UnityEngine.GameObject.Instantiate(OverlayObject);
 				Overlay.transform.position = OverlayObject.transform.position;
 				if(Object.IsPlayer())
 				{
