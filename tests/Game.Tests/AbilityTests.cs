@@ -228,7 +228,9 @@ namespace Game.Tests
 				s.Run("tap Ok", "frames 80");
 				Assert.Equal("Dungeon", s.View);
 				Assert.Equal(2, Controller.Stamina);
-				Assert.True(Health(Frog) < 6);
+				// One hit of the ability's damage, not two.
+				BaseAdventuringAbility Oxageddon = Ability("ClassFarmerOxageddon");
+				Assert.InRange(6 - Health(Frog), Oxageddon.GetLowerDamage(), Oxageddon.GetUpperDamage());
 				Assert.Empty(EngineHost.Exceptions);
 			}
 		}
