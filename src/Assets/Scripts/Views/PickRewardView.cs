@@ -145,13 +145,6 @@ namespace QualeVel
                 {
                     this["Choice1"].Offset = new Vector3(0, 0, -10);
                 }
-                if (AddedCount == 1)
-                {
-                    Panel.Clear();
-                    Rules.SetGamestateInt(Dungeon + "_MegaAward", 0);
-                    Manager.SetView("Town");
-                    return;
-                }
             }
             else if (Dungeon == "Swamp1")
             {
@@ -229,13 +222,15 @@ namespace QualeVel
                         Debug.Log("Bad item: " + ItemGenerated);
                     }
                 }
-                if (AddedCount == 1)
-                {
-                    Panel.Clear();
-                    Rules.SetGamestateInt(Dungeon + "_MegaAward", 0);
-                    Manager.SetView("Town");
-                    return;
-                }
+            }
+
+            // Nothing left to offer: no reward this time.
+            if (Grid.Count == 0)
+            {
+                Panel.Clear();
+                Rules.SetGamestateInt(Dungeon + "_MegaAward", 0);
+                Manager.SetView("Town");
+                return;
             }
 
             string[,] RealGrid = new string[2, Grid.Count];
