@@ -72,7 +72,7 @@ namespace QualeVel.Parts
 		
 		private static bool HasOpenCardinal (Cell C, List<Cell> HitCells)
 		{
-			foreach (string Dir in new string[] { "N", "E", "S", "W" }) {
+			foreach (string Dir in Cell.DirectionListOrdinalOnly) {
 				Cell N = C.GetCellFromDirection (Dir);
 				if (N != null && !HitCells.Contains (N))
 					return true;
