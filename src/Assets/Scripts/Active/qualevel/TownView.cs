@@ -53,6 +53,8 @@ namespace QualeVel
 			{
 				var screenpoint = TownController.Instance.MainCamera.GetComponent<Camera>().WorldToScreenPoint(Pointer.transform.position);
 				TownController.Instance.FingerGestures_OnTap (new Vector2(screenpoint.x, screenpoint.y));
+				PointerMoved = false;
+				return;
 			}
 			if (InputManager.GetInputDown("Accept") || InputManager.GetInputDown("Wait"))
 			{
