@@ -157,7 +157,7 @@ public static class ClassManager
 	
 	public static void IncrementClassLevel (string Class)
 	{
-		Rules.SetGamestateInt(Class+"_Level",Rules.GetGamestateInt(Class+"_Level",1) + 1);
+		SetClassLevel(Class,GetClassLevel(Class) + 1);
 	}
 	
 	public static int GetClassLevel (string Class)
